@@ -1,0 +1,56 @@
+using NotificationManagement;
+using Newtonsoft;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Net.Http;
+using System.Web.Http;
+using TeldaTo.Xian.LogManager.LogEvent;
+
+namespace wxWebAPI.Controllers
+{
+    public class CarPositionController : ApiController
+    {
+        [HttpGet(), HttpOptions()]
+        public JObject GetRealPosition(string iemi)
+        {
+            #region 重构整理
+            JObject result;
+            try
+            {
+                var vlogic = new business.CarPosition();
+                result = vlogic.GetRealPosition(iemi);
+
+            }
+            catch(Exception Ex)
+            {
+                WebAPILoger.Error(Ex);
+                result = new JObject();
+            }
+
+            return result;
+
+            #endregion
+        }
+
+        [HttpGet(), HttpOptions()]
+        public JObject GetHistoryPosition(string iemi, DateTime startTime)
+        {
+
+            #region 重构整理
+            JObject result;
+            try
+            {
+                var vlogic = new business.CarPosition();
+                result = vlogic.GetHistoryPosition(iemi, startTime);
+            }
+            catch (Exception Ex)
+            {
+                WebAPILoger.Error(Ex);
+                result = new JObject();
+            }
+            
+            return result;
+            #endregion
+        }
+    }
+}

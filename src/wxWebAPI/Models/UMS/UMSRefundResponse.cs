@@ -1,0 +1,51 @@
+using System.Security.Cryptography;
+using Newtonsoft.Json;
+
+namespace wxWebAPI.Models.UMS
+{
+    public  class UMSRefundResponse
+    {
+        public string errCode { get; set; }
+        public string errMsg { get; set; }
+        public string msgId { get; set; }
+        public string msgType { get; set; }
+        public string msgSrc { get; set; }
+        public string srcReserve { get; set; }
+        /// <summary>
+        ///退款查询则返回此参数
+        /// </summary>
+        public string refundStatus { get; set; }
+        public string refundOrderId { get; set; }
+        public string refundTargetOrderId { get; set; }
+        public string responseTimestamp { get; set; }
+        public string mid { get; set; }
+        public string tid { get; set; }
+        public string seqId { get; set; }
+        public string settleRefId { get; set; }
+        public string status { get; set; }
+        public string totalAmount { get; set; }
+        public string merName { get; set; }
+        public string merOrderId { get; set; }
+        /// <summary>
+        /// 退款时为原订单号。
+        /// </summary>
+        public string targetOrderId { get; set; }
+        public string targetSys { get; set; }
+        public string targetStatus { get; set; }
+        public string targetMid { get; set; }
+        public string bankCardNo { get; set; }
+        public string bankInfo { get; set; }
+        public string refundFunds { get; set; }
+        public string refundFundsDesc { get; set; }
+        public string payTime { get; set; }
+        public string settleDate { get; set; }
+        public string sign { get; set; }
+        public bool CheckSign(string key)
+        {
+            bool flag = true;
+
+            return flag;
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace wxWebAPI.business
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class WFTLogic
+    {
+    }
+}
