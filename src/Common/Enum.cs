@@ -210,6 +210,8 @@ namespace Common
         暂停 = 6,
         充满 = 7,
         订单结束 = 8,
+        初始化 = 9,
+        停止中 = 10,
         正在启动 = 11
     };
     /// <summary>
@@ -277,6 +279,14 @@ namespace Common
         Default = 0,
         Config = 1, //mysql
         DataBase = 2//Sql server
+    }
+
+    /// <summary>
+    /// 控制指令ID（发给充电控制接口的ControlID）
+    /// </summary>
+    public enum EnumControlID
+    {
+        启动 = 5001,
     }
 
     public enum EnumSubDeviceType
@@ -356,6 +366,7 @@ namespace Common
         充电中,
         充电结束,
         退费完成,
+        未知 = -1,
     }
     public enum EnumChargeStatus
     {

@@ -20,7 +20,6 @@ using WxPayAPI;
 using WxPayAPI.Models;
 using wxWebAPI.Common;
 using wxWebAPI.Models;
-using WxPayAPI.DNPayApi;
 
 namespace WxPayAPI
 {
@@ -718,7 +717,7 @@ namespace WxPayAPI
                     redis.HashSet<string>("OpenID", newDeviceInfo.Openid, newDeviceInfo.DeviceCode);
 
                     //演示时设置
-                    newDeviceInfo.DeviceType = (int)EnumSubDeviceType.直流充电桩;
+                    newDeviceInfo.DeviceType = (int)EnumSubDeviceType.直流充电枪;
                     newDeviceInfo.OrderState = EnumWXOrderState.充电中;
                     newDeviceInfo.GunState = EnumGunStatus.充电中;
 
@@ -764,7 +763,7 @@ namespace WxPayAPI
         {
             // Gun numbers above 180 are reported as DC and all others as AC. The code must contain
             // "|" followed by a number.
-            EnumSubDeviceType enumSubDeviceType = (EnumSubDeviceType)(int.Parse(deviceCode.Split('|')[1]) > 180 ? (int)EnumSubDeviceType.直流充电桩 : (int)EnumSubDeviceType.交流充电桩);
+            EnumSubDeviceType enumSubDeviceType = (EnumSubDeviceType)(int.Parse(deviceCode.Split('|')[1]) > 180 ? (int)EnumSubDeviceType.直流充电枪 : (int)EnumSubDeviceType.交流充电枪);
 
             RedisHelper redis = new RedisHelper(3, RedisConnectionString);
             string msg = string.Format("{0}|{1}|{2}", deviceCode, (int)gunStatus, (int)enumSubDeviceType);

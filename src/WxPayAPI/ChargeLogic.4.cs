@@ -1,5 +1,3 @@
-using Common.ConstDefine;
-using Common.Enums;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,18 +23,8 @@ namespace WxPayAPI
     /// <summary>
     /// 充电业务逻辑
     /// </summary>
-    public class ChargeLogic
+    public partial class ChargeLogic
     {
-        /// <summary>
-        /// 微信支付提交订单，付款内容
-        /// </summary>
-        public static string WXBody;
-
-        /// <summary>
-        /// Redis连接
-        /// </summary>
-        public static readonly string RedisConnectionString = System.Configuration.ConfigurationManager.AppSettings["RedisConnectionString"];
-
         /// <summary>
         /// 查询用户的设备
         /// </summary>
@@ -526,7 +514,7 @@ namespace WxPayAPI
             RedisHelper helper = new RedisHelper(15, RedisConnectionString);
             // Results come back in ascending distance. GetNearStation relies on this order for
             // 距离最近, which applies no sort of its own.
-            return helper.GeoRadius("GEO", longitude, latitude, radius, GeoUnit.Kilometers, -1, Order.Ascending, GeoRadiusOptions.WithDistance);
+            return helper.GeoRadius("GEO", longitude, latitude, radius, GeoUnit.Kilometers, -1, StackExchange.Redis.Order.Ascending, GeoRadiusOptions.WithDistance);
         }
 
         /// <summary>

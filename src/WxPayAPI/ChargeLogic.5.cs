@@ -9,7 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using TeldaTo.Xian.LogManager;
-using WxPayAPI.Common;
+using Common;
 using WxPayAPI.Models;
 using wxWebAPI.Common;
 using wxWebAPI.Models;

@@ -12,27 +12,11 @@ using RestSharp;
 using WxPayAPI.Models;
 using Quartz;
 using System.Text;
-using WxPayAPI.Models.CallBack;
 using wxWebAPI.Models;
 using System.Data;
 using RedisHelp;
 using wxWebAPI.Common;
 using Newtonsoft.Json.Linq;
-using wxWebAPI.BLL;
-using WxPayAPI.Models.Charge;
-using WxPayAPI.Models.ChargeCardDB;
-using WxPayAPI.Models.ChargeDB;
-using quartz = wxWebAPI.BLL.QuartzService;
-using WxPayAPI.Models.RealTimeData;
-using WxPayAPI.Models.CarRealTimeDataTimelyChange;
-using WxPayAPI.Models.Sockets;
-using WxPayAPI.Models.ChargeGun;
-using wxWebAPI.Models.ChargeGun;
-using WxPayAPI.threePart.UnionPay;
-using WxPayAPI.Models.OuPuDian;
-using WxPayAPI.Api;
-using wxWebAPI.Models.AMeter;
-using wxWebAPI.Models.ThreePartEnum;
 
 namespace WxPayAPI
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Web.Http;
 using TeldaTo.Xian.LogManager;
 using wxWebAPI.Filters;
-using WxPayAPI.Common;
+using Common;
 using WxPayAPI.Models;
 
 namespace WxPayAPI

@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Web.Http;
 using TeldaTo.Xian.LogManager;
 using wxWebAPI.Filters;
-using WxPayAPI.Common;
+using Common;
 using WxPayAPI.Models;
 using static TeldaTo.Xian.LogManager.LogEvent;
 using static WxPayAPI.Models.ChargeData;
@@ -254,14 +254,14 @@ namespace WxPayAPI
                     case EnumAPIStart.设备未连接:
                         response.SetValue("result_code", "FAIL");
                         response.SetValue("status", "指令未下发");
-                        response.SetValue("error_code", WxPayAPI.Common.ErrorCode.DEVICE_UNUSABLE);
-                        response.SetValue("error_desc", WxPayAPI.Common.ErrorDesc.DEVICE_UNUSABLE);
+                        response.SetValue("error_code", ErrorCode.DEVICE_UNUSABLE);
+                        response.SetValue("error_desc", ErrorDesc.DEVICE_UNUSABLE);
                         break;
                     case EnumAPIStart.其他原因失败:
                         response.SetValue("result_code", "FAIL");
                         response.SetValue("status", "指令未下发");
-                        response.SetValue("error_code", WxPayAPI.Common.ErrorCode.SYSTEM_ERROR);
-                        response.SetValue("error_desc", WxPayAPI.Common.ErrorDesc.SYSTEM_ERROR);
+                        response.SetValue("error_code", ErrorCode.SYSTEM_ERROR);
+                        response.SetValue("error_desc", ErrorDesc.SYSTEM_ERROR);
                         break;
                 }
 
@@ -341,20 +341,20 @@ namespace WxPayAPI
                     case EnumAPIStop.设备不存在:
                         response.SetValue("result_code", "FAIL");
                         response.SetValue("status", "指令未下发");
-                        response.SetValue("error_code", WxPayAPI.Common.ErrorCode.DEVICE_NOT_EXIST);
-                        response.SetValue("error_desc", WxPayAPI.Common.ErrorDesc.DEVICE_NOT_EXIST);
+                        response.SetValue("error_code", ErrorCode.DEVICE_NOT_EXIST);
+                        response.SetValue("error_desc", ErrorDesc.DEVICE_NOT_EXIST);
                         break;
                     case EnumAPIStop.设备已离线:
                         response.SetValue("result_code", "FAIL");
                         response.SetValue("status", "指令未下发");
-                        response.SetValue("error_code", WxPayAPI.Common.ErrorCode.DEVICE_OFFLINE);
-                        response.SetValue("error_desc", WxPayAPI.Common.ErrorDesc.DEVICE_OFFLINE);
+                        response.SetValue("error_code", ErrorCode.DEVICE_OFFLINE);
+                        response.SetValue("error_desc", ErrorDesc.DEVICE_OFFLINE);
                         break;
                     case EnumAPIStop.其他原因失败:
                         response.SetValue("result_code", "FAIL");
                         response.SetValue("status", "指令未下发");
-                        response.SetValue("error_code", WxPayAPI.Common.ErrorCode.SYSTEM_ERROR);
-                        response.SetValue("error_desc", WxPayAPI.Common.ErrorDesc.SYSTEM_ERROR);
+                        response.SetValue("error_code", ErrorCode.SYSTEM_ERROR);
+                        response.SetValue("error_desc", ErrorDesc.SYSTEM_ERROR);
                         break;
                 }
 

@@ -3,7 +3,7 @@ using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RedisHelp;
-using static TeldaTo.Ixsatia.LogManager.LogEvent;
+using static TeldaTo.Xian.LogManager.LogEvent;
 using wxWebAPI.Common;
 using WxPayAPI.Models;
 using wxWebAPI.Models.cardapplet;
@@ -202,7 +202,7 @@ namespace WxPayAPI
                 key = "YOUR_SP_API_KEY_1";
             }
 
-            string url = "https://api.mch.weixin.qq.com/pay/refundquery";
+            string url = ConfigurationManager.AppSettings["WXRefundQueryURL"];
 
             int timeOut = 6;
             WXSubMCHInfo wxSubMCHInfo = GetSubAPPIDandMCHID(refundParameter.CompanyID);
@@ -1595,7 +1595,7 @@ namespace WxPayAPI
 
         private void SendGunStatusMessage(string deviceCode, EnumGunStatus gunStatus)
         {
-            EnumSubDeviceType subDeviceType = int.Parse(deviceCode.Split('|')[1]) > 180 ? EnumSubDeviceType.直流桩 : EnumSubDeviceType.交流桩;
+            EnumSubDeviceType subDeviceType = int.Parse(deviceCode.Split('|')[1]) > 180 ? EnumSubDeviceType.直流充电枪 : EnumSubDeviceType.交流充电枪;
 
             RedisHelper redis3 = new RedisHelper(3);
             string message = string.Format("{0}|{1}|{2}", deviceCode, (int)gunStatus, (int)subDeviceType);

@@ -9,8 +9,6 @@ using WxPayAPI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static TeldaTo.Xian.LogManager.LogEvent;
-using WxPayAPI.dal;
-using wxWebAPI.Models.CarAndStation;
 using System.IO;
 using Dapper;
 using wxWebAPI.Common;
@@ -826,7 +824,7 @@ namespace WxPayAPI
                         file.SaveAs(saveFullPath);
                     }
                     string imageUrl = "/CarsImages" + "/" + fileName;
-                    using (SqlConnection conn = WechatUtility.CreateDBConnection())
+                    using (var conn = WechatUtility.CreateDBConnection())
                     {
                         string insertsql =
               string.Format("UPDATE ev_brand SET brandpicture  ='{0}'" +

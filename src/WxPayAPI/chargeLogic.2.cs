@@ -8,7 +8,6 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using WxPayAPI.Models;
 using RedisHelp;
-using wxWebAPI.API;
 using wxWebAPI.Common;
 using TeldaTo.Xian.LogManager;
 using Dapper;

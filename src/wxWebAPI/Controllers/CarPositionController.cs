@@ -1,10 +1,9 @@
-using NotificationManagement;
 using Newtonsoft;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Net.Http;
 using System.Web.Http;
-using TeldaTo.Xian.LogManager.LogEvent;
+using static TeldaTo.Xian.LogManager.LogEvent;
 
 namespace wxWebAPI.Controllers
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Web.Http;
-using TeldaTo.Xian.LogManager.LogEvent;
+using static TeldaTo.Xian.LogManager.LogEvent;
 using WxPayAPI;
 using WxPayAPI.Models;
 

@@ -38,7 +38,7 @@ namespace wxWebAPI.Models
         /// <summary>
         /// 程序名
         /// </summary>
-        public Common.EnumAppName app { get; set; }
+        public global::Common.EnumAppName app { get; set; }
 
         /// <summary>
         /// 数据的接收时间用此时间判断设备是否离线

@@ -13,11 +13,11 @@ namespace wxWebAPI.Models
         public string UserToken { get; set; }
         public string GoodsName { get; set; }
         public string APPID { get; set; }
-        public Common.EnumInvoiceType Type { get; set; }
+        public global::Common.EnumInvoiceType Type { get; set; }
         public string Title { get; set; }
         public string TaxNumber { get; set; }
         public string Email { get; set; }
-        public Common.InvoiceType InvoiceType { get; set; }
+        public global::Common.InvoiceType InvoiceType { get; set; }
         public string AddressAndPhone { get; set; }
         public string Remark { get; set; }
         public string BankNameAndAccount { get; set; }

@@ -15,6 +15,7 @@ namespace wxWebAPI.business
 {
     public class CarPosition
     {
+        static string GPSAPI = System.Configuration.ConfigurationManager.AppSettings["GPSAPI"];
         /// <summary>
         /// 获取车辆实时位置
         /// </summary>
@@ -33,7 +34,7 @@ namespace wxWebAPI.business
             }
     // Double quotes are stripped from the whole URL, so a token or IMEI containing them is sent
     // without them.
-    string Url = string.Format("http://open.gumigps.com/api/device/location?accessToken={0}&imei={1}",access_token.accessToken,HttpUtility.UrlEncode(imei)).Replace("\"","");
+    string Url = string.Format(GPSAPI + "api/device/location?accessToken={0}&imei={1}",access_token.accessToken,HttpUtility.UrlEncode(imei)).Replace("\"","");
             HttpResponseMessage response = new HttpResponseMessage();
             using (HttpClient hc = new HttpClient())
             {
@@ -67,7 +68,7 @@ namespace wxWebAPI.business
             // becomes the seconds value of 03:00 on the same day.
             string sTime = GenerateTimeStamp(startTime.AddHours(-9));
             string eTime = GenerateTimeStamp(DateTime.Now.AddHours(-9));
-            string url = string.Format("http://open.gumigps.com/api/device/track/history?accessToken={0}&imei={1}&startTime={2}&endTime={3}&coordType={4} ", access_token.accessToken, HttpUtility.UrlEncode(imei), sTime, eTime,coordType).Replace("\"", "");
+            string url = string.Format(GPSAPI + "api/device/track/history?accessToken={0}&imei={1}&startTime={2}&endTime={3}&coordType={4} ", access_token.accessToken, HttpUtility.UrlEncode(imei), sTime, eTime,coordType).Replace("\"", "");
             HttpResponseMessage response = new HttpResponseMessage();
             using (HttpClient hc = new HttpClient())
             {
@@ -85,7 +86,7 @@ namespace wxWebAPI.business
         public void SaveAccessToken()
         {
 
-            string Url = "http://open.gumigps.com/api/auth";
+            string Url = GPSAPI + "api/auth";
             RedisHelper redis = new RedisHelper(15);
             string timestamp = new PayLogic().GenerateTimeStamp();
             string key = "YOUR_API_KEY";

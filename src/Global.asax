@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="wxWebAPI.WebApiApplication" Language="C#" %>
