@@ -11,9 +11,10 @@ APP_PORT=8080
 HOSTENV="LANG=zh_CN.GB2312 LC_ALL=zh_CN.GB2312 MONO_IOMAP=all"
 
 build() {
+  export DOTNET_CLI_UI_LANGUAGE=en
   dotnet build "$ROOT/src/wxWebAPI.csproj" -c Release -nologo -v q
   for s in SqlServer Platform; do
-    [ -d "$ROOT/stubs/$s" ] && dotnet build "$ROOT/stubs/$s" -c Release -nologo -v q -o "$STATE/$s"
+    dotnet build "$ROOT/stubs/$s" -c Release -nologo -v q -o "$STATE/$s"
   done
 }
 
@@ -70,5 +71,5 @@ stop() {
 case "${1:-start}" in
   start) start ;;
   stop) stop ;;
-  test) stop; start; trap stop EXIT; env $HOSTENV dotnet test "$ROOT/tests" -nologo ;;
+  test) stop; start; trap stop EXIT; DOTNET_CLI_UI_LANGUAGE=en dotnet test "$ROOT/tests" -nologo ;;
 esac
