@@ -176,9 +176,11 @@ CREATE TABLE cfg_devicegroup (
 );
 
 -- Favourite stations.
+-- Favourites: a station (station_id) or a gun (device_code) of a user (openid).
 CREATE TABLE lco_collect (
     user_id         NVARCHAR(64),
-    station_id      NVARCHAR(32)
+    station_id      NVARCHAR(32),
+    device_code     NVARCHAR(64)
 );
 
 CREATE TABLE lco_InvoiceAddress (
@@ -265,11 +267,18 @@ CREATE TABLE app_user (
     DeviceID        NVARCHAR(64)
 );
 
--- Recharges of APP users; read by APP_GetRecharge.
+-- Recharges of APP users; written by ChargeLogic.SaveRechargeRecord, read by APP_GetRecharge.
 CREATE TABLE app_recharge (
     id              INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     loginid         NVARCHAR(32),
-    totalfee        INT
+    nickname        NVARCHAR(64),
+    payerid         NVARCHAR(64),
+    userid          NVARCHAR(64),
+    fee             INT,               -- fen
+    transaction_id  NVARCHAR(64),
+    out_trade_no    NVARCHAR(64),
+    time_end        NVARCHAR(32),
+    paymenttype     INT
 );
 
 -- ChargeLogic.UpdataOrderState spells the table history_order_invoice.
@@ -310,7 +319,7 @@ CREATE PROCEDURE APP_GetRecharge
     @loginid NVARCHAR(32),
     @minid INT
 AS
-SELECT TOP 20 id, totalfee FROM app_recharge WHERE loginid = @loginid AND id < @minid ORDER BY id DESC
+SELECT TOP 20 id, fee, transaction_id, out_trade_no, time_end, paymenttype FROM app_recharge WHERE loginid = @loginid AND id < @minid ORDER BY id DESC
 GO
 
 -- Closes an order by hand: the order record plus its cost record (2 rows affected).

@@ -210,7 +210,7 @@ namespace Common
         暂停 = 6,
         充满 = 7,
         订单结束 = 8,
-        初始化 = 9,
+        初始化 = 2, // GetGunStatusValue's idle gun; the start (PayLogic.ChargeAndSaveOrderInfo) takes only 2
         停止中 = 10,
         正在启动 = 11
     };

@@ -1467,7 +1467,7 @@ namespace WxPayAPI
                     }
                     catch (Exception ex2)
                     {
-                        WebAPILoger.Error(string.Format("SaveWXOrder插入异常。,orderid={0},devicecode={1},total_fee={2},transaction_id={3},out_trade_no={4},time_end={5}。", orderid, devicecode, totalfee, transaction_id, out_trade_no.Substring(10, 18), time_end), ex2);
+                        WebAPILoger.Error(string.Format("SaveWXOrder插入异常。,orderid={0},devicecode={1},total_fee={2},transaction_id={3},out_trade_no={4},time_end={5}。", orderid, devicecode, totalfee, transaction_id, out_trade_no, time_end), ex2);
                     }
                 }
             }
@@ -2802,7 +2802,7 @@ namespace WxPayAPI
             LoginToken loginToken = null;
 
 
-            loginToken = redis12.HashGet<LoginToken>("ReverseQueryToken", teldOperator.OperatorID);
+            loginToken = redis12.HashGet<LoginToken>("ReverseQueryToken", manuOperator.OperatorID);
             
             if (loginToken != null && loginToken.ExpireTime > DateTime.Now)
             {
@@ -2813,7 +2813,7 @@ namespace WxPayAPI
             if (loginToken == null) loginToken = QueryToken(teldOperator, manuOperator);
             if (loginToken == null) return null;
 
-            redis12.HashSet<LoginToken>("ReverseQueryToken", teldOperator.OperatorID, loginToken);
+            redis12.HashSet<LoginToken>("ReverseQueryToken", manuOperator.OperatorID, loginToken);
 
             return loginToken.Token;
         }

@@ -403,7 +403,7 @@ namespace WxPayAPI
             {
                 ChargeLogic charge = new ChargeLogic();
 
-                bool stopChargingResult = charge.APPStopCharge(userToken, deviceCode);
+                bool stopChargingResult = charge.PostStop(userToken, deviceCode);
 
                 if (stopChargingResult)
                 {
@@ -861,7 +861,7 @@ namespace WxPayAPI
             {
                 UserLogic logic = new UserLogic();
                 dynamic result = logic.GetAlarmInfo();
-                if (result != null && result.Content != null)
+                if (result != null && result.content != null)
                 {
                     message.Add("code", 1);
                     message.Add("data", JProperty.FromObject(result));

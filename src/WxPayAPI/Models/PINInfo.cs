@@ -14,5 +14,7 @@ namespace WxPayAPI.Models
         public string PIN { get; set; }
         //最后一次发送时间
         public DateTime? LastSendTime { get; set; }
+        //当天已发送次数
+        public int SendCount { get; set; }
     }
 }
