@@ -125,7 +125,7 @@ namespace wxWebAPI.Tests
             Api.HashSet(15, "Station", station, new { StationId = station, StationName = "test", CompanyID = "C1" });
             Api.HashSet(5, "DeviceByDeviceCode", code, new { deviceid = station, subdevicetype = 501 });
             Api.PlatformPost("operator/policies", new { ConnectorID = code, PolicyInfos = new[] { new { StartTime = "000000", ElecPrice = 1.0, SevicePrice = 0.5 } } });
-            // A cached token the platform no longer takes (4002): it must be renewed and the query sent again.
+            // A cached token the platform no longer takes (4002), under either operator id: it must be renewed and the query sent again.
             foreach (string id in new[] { teld, manu })
                 Api.HashSet(12, "ReverseQueryToken", id, new { OperatorID = teld, Token = "stale", ExpireTime = DateTime.Now.AddHours(1) });
             // The user's last order on that gun, ended.

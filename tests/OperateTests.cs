@@ -102,6 +102,7 @@ namespace wxWebAPI.Tests
             Api.Execute("INSERT INTO histroy_order_cost(userid,orderid,stationname,starttime,endtime,power,chargecost,servicecost,endreasondesc) VALUES(@userid,@order,'S1','2026-01-02 08:00:00','2026-01-02 09:00:00',12.3456,10,2,'充满')",
                 new { userid = company + "_" + app + "_T-9", order });
             var answer = Call("OrderQuery", outTradeID: "T-9");
+            Assert.Equal("SUCCESS", (string)answer["result_code"]);
             Assert.Equal(order, (string)answer["orderID"]);
             Assert.Equal("S1", (string)answer["station"]);
             Assert.Equal(new DateTime(2026, 1, 2, 9, 0, 0), (DateTime)answer["endTime"]);

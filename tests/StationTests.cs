@@ -52,6 +52,15 @@ namespace wxWebAPI.Tests
             return code;
         }
 
+        /// <summary>A WeChat user: a token mapped to a 29-character openid (Api.NewUser's 11-character ids pass for phone numbers).</summary>
+        static string WxUser(out string openid)
+        {
+            string token = Guid.NewGuid().ToString("N");
+            openid = "o" + Guid.NewGuid().ToString("N").Substring(0, 28);
+            Api.HashSet(15, "Token", token, openid);
+            return token;
+        }
+
         /// <summary>An order on the gun, owned by openid.</summary>
         static void Order(string code, string openid) =>
             Api.HashSet(15, "DeviceInfo", code, new { DeviceCode = code, Openid = openid, NickName = "n", OrderState = 1, StartTime = "2024-01-01 10:00:00" });
@@ -85,7 +94,7 @@ namespace wxWebAPI.Tests
         public void StationDetailGathersGunsPricesOperatorScoreAndFavourite()
         {
             var (lon, lat) = Spot();
-            string id = Station(lon, lat), token = Api.NewUser(out string openid);
+            string id = Station(lon, lat), token = WxUser(out string openid);
             Api.HashSet(15, "GunStateByStation", id, new { stationId = id, gunState = new[] { new { GunType = "直流", GunNum = 2, idleGun = 1 }, new { GunType = "单相交流", GunNum = 3, idleGun = 3 } } });
             Api.HashSet(14, "NewElectricFee", id, new[] { Window(-1, 1, AllDay(0.8)) });
             Api.HashSet(14, "NewServiceFee", id, new[] { Window(-1, 1, AllDay(0.4)) });
@@ -125,7 +134,7 @@ namespace wxWebAPI.Tests
             Api.Execute("INSERT INTO lco_faults(stationid, rate, Auditing, iscompany, state, isexist) VALUES(@a, 2, 0, 0, 0, 0)", new { a });
             Api.Execute("INSERT INTO histroy_order_cost(stationid, endtime) VALUES(@a, @end)", new { a, end = DateTime.Now.AddHours(-3) });
             // The user's phone is shared by another WeChat account that saved station b.
-            string token = Api.NewUser(out string openid), phone = "139" + rnd.Next(10000000, 99999999), other = "o" + Guid.NewGuid().ToString("N");
+            string token = WxUser(out string openid), phone = "139" + rnd.Next(10000000, 99999999), other = "o" + Guid.NewGuid().ToString("N");
             Api.HashSet(15, "UserAndPhone", openid, phone);
             Api.Execute("INSERT INTO lco_wxcustomer(openid, phone) VALUES(@other, @phone)", new { other, phone });
             Api.Execute("INSERT INTO lco_collect(user_id, station_id) VALUES(@other, @b)", new { other, b });
@@ -301,9 +310,10 @@ namespace wxWebAPI.Tests
         [Fact]
         public void DeviceInfoTellsTheOwnerOfTheChargingGun()
         {
-            string id = Station(100, 30), token = Api.NewUser(out string openid);
+            string id = Station(100, 30), token = WxUser(out string openid);
             string code = Gun(id, "P" + Guid.NewGuid().ToString("N").Substring(0, 8), "01", 1, 1);
             Order(code, openid);
+            Api.Execute("INSERT INTO lco_collect(user_id, device_code) VALUES(@openid, @code)", new { openid, code });
 
             var answer = DeviceInfo(code, token);
 
@@ -311,13 +321,14 @@ namespace wxWebAPI.Tests
             Assert.Equal("当前用户有未结束订单", (string)answer["GunState"]);
             Assert.Equal(code, (string)answer["data"]["gun_code"]);
             Assert.Equal("站" + id, (string)answer["data"]["stationName"]);
+            Assert.Equal(1, (int)answer["data"]["Iscollect"]);
         }
 
         [Fact]
         public void DeviceInfoStatusTable()
         {
             string id = Station(100, 30), pile = "P" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            string owner = Api.NewUser(out string ownerID), stranger = Api.NewUser(out _), samePhone = Api.NewUser(out string samePhoneID);
+            string owner = WxUser(out string ownerID), stranger = WxUser(out _), samePhone = WxUser(out string samePhoneID);
             // An account sharing the owner's phone counts as the owner.
             string phone = "138" + rnd.Next(10000000, 99999999);
             Api.HashSet(15, "UserAndPhone", samePhoneID, phone);
@@ -340,7 +351,7 @@ namespace wxWebAPI.Tests
         public void CheckVINIsTrueForAPhoneListedAtTheStation()
         {
             string id = Station(100, 30), code = Gun(id, "P" + Guid.NewGuid().ToString("N").Substring(0, 8), "01", 1, 1);
-            string listed = Api.NewUser(out string listedID), other = Api.NewUser(out string otherID), phone = "137" + rnd.Next(10000000, 99999999);
+            string listed = WxUser(out string listedID), other = WxUser(out string otherID), phone = "137" + rnd.Next(10000000, 99999999);
             Api.HashSet(15, "UserAndPhone", listedID, phone);
             Api.HashSet(15, "UserAndPhone", otherID, "13600000000");
             Api.HashSet(15, "VINInfo", id, new[] { phone });

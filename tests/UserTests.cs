@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -206,7 +207,7 @@ namespace wxWebAPI.Tests
         }
 
         [Fact]
-        public void UploadImageSavesUnderCarsImages()
+        public async Task UploadImageSavesUnderCarsImages()
         {
             string name = "car" + Id() + ".png";
             var form = new MultipartFormDataContent { { new ByteArrayContent(Convert.FromBase64String(Png)), "file", name } };
@@ -214,7 +215,7 @@ namespace wxWebAPI.Tests
             Assert.Equal(1, (int)answer["code"]);
             Assert.Equal("/CarsImages/" + name, (string)answer["imageUrl"]);
             using (var http = new HttpClient())
-                Assert.Equal(Convert.FromBase64String(Png), http.GetByteArrayAsync("http://127.0.0.1:8080/CarsImages/" + name).Result);
+                Assert.Equal(Convert.FromBase64String(Png), await http.GetByteArrayAsync("http://127.0.0.1:8080/CarsImages/" + name));
         }
     }
 }

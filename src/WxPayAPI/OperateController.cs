@@ -438,6 +438,7 @@ namespace WxPayAPI
                 else
                 {
                     Order order = orders.First();
+                    response.SetValue("result_code", "SUCCESS");
                     response.SetValue("orderID", order.orderid);
                     response.SetValue("station", order.stationname);
                     response.SetValue("startTime", order.starttime);
