@@ -20,7 +20,7 @@ namespace wxWebAPI.Tests
         public const string Platform = "http://127.0.0.1:8090/";
         public const string Sql = "Data Source=127.0.0.1,14330;Initial Catalog=charge;User ID=sa;Password=charge";
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromMinutes(2) };
-        static readonly Lazy<ConnectionMultiplexer> redis = new Lazy<ConnectionMultiplexer>(() => ConnectionMultiplexer.Connect("127.0.0.1:6379,allowAdmin=true"));
+        static readonly Lazy<ConnectionMultiplexer> redis = new Lazy<ConnectionMultiplexer>(() => ConnectionMultiplexer.Connect("127.0.0.1:6379"));
 
         public static JToken Get(string path) => Send(HttpMethod.Get, App + path, null);
         public static JToken Post(string path, object body) => Send(HttpMethod.Post, App + path, body);

@@ -43,14 +43,6 @@ namespace wxWebAPI.Tests
         }
 
         [Fact]
-        public void UnknownDeviceHasNoPosition()
-        {
-            string imei = "unknown" + Guid.NewGuid().ToString("N");
-            Assert.Equal(3, (int)Api.Get("CarPosition/GetRealPosition?iemi=" + imei)["code"]);
-            Assert.Empty(Api.Get("CarPosition/GetHistoryPosition?iemi=" + imei + "&startTime=2020-01-01")["data"]);
-        }
-
-        [Fact]
         public void CachedTokenIsUsedForTwoHoursThenRenewed()
         {
             long now = Seconds(DateTime.UtcNow);

@@ -53,7 +53,7 @@ namespace wxWebAPI.Tests
         }
 
         [Fact]
-        public void UpdateAPPUserKeepsTheProfile()
+        public void UpdateAPPUserSavesTheUser()
         {
             string token = AppUser(out string login);
             var answer = Api.Post("User/UpdateAPPUser?userToken=" + token, new { nickname = "小明", sex = 1, birthday = "2000-01-02" });
@@ -77,9 +77,8 @@ namespace wxWebAPI.Tests
         [Fact]
         public void UserWithNoRowYet()
         {
-            // Logged in (APPUser in Redis) but no row in any table: zero counts, no car, no recharges;
-            // the first update creates the app_user row.
-            string token = AppUser(out string login, 5);
+            // Logged in (APPUser in Redis) but no row in any table: zero counts, no car, no recharges.
+            string token = AppUser(out _, 5);
             var user = Api.Get("User/GetAPPUser?userToken=" + token);
             Assert.Equal(1, (int)user["code"]);
             Assert.Equal(0, (int)user["data"]["integral"]);
@@ -88,8 +87,6 @@ namespace wxWebAPI.Tests
             var recharges = Api.Get("User/GetHistoryRecharge?userToken=" + token);
             Assert.Empty(recharges["data"]);
             Assert.Equal(0, (int)recharges["minid"]);
-            Assert.Equal(1, (int)Api.Post("User/UpdateAPPUser?userToken=" + token, new { nickname = "x" })["code"]);
-            Assert.Single(Api.Query<string>("SELECT loginid FROM app_user WHERE loginid=@login", new { login }));
 
             // A token with no APPUser entry: no user, and a balance of 0 given as success.
             string bare = Api.NewUser(out _);

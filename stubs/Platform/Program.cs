@@ -2,15 +2,10 @@
 // each under its own path prefix: the charging platform's control and data API (/control/, /charge/),
 // the other operator's interconnection platform (/operator/), WeChat Pay's refund query (/wxpay/),
 // the GPS tracking service (/gps/) and the SwiftPass payment gateway (/wftpay/).
-// Listens on 127.0.0.1; port from the first argument or --urls (default 8090).
+// Listens where --urls says (run.sh: http://127.0.0.1:8090).
 using Platform;
 
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-if (builder.Configuration["urls"] == null)
-{
-    string port = args.FirstOrDefault(a => int.TryParse(a, out _)) ?? "8090";
-    builder.WebHost.UseUrls("http://127.0.0.1:" + port);
-}
 // Names go out as written (Ret, SuccStat, code …), not camel-cased.
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 
