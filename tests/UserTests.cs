@@ -151,6 +151,11 @@ namespace wxWebAPI.Tests
             Assert.Equal("枪站", (string)gun["stationName"]);
             Assert.Equal(1, (int)gun["Iscollect"]);
             Assert.Empty(Api.Get("User/GetCollectInfo?usertoken=" + token)["data"]);
+
+            // A gun whose station is unknown is still listed, without a station name.
+            string lone = "P" + Id() + "|02";
+            Api.Get($"User/PostCollect?usertoken={token}&devicecode={Uri.EscapeDataString(lone)}");
+            Assert.Null((string)Api.Get("User/GetCollectGunInfo?usertoken=" + token)["data"].Single(g => (string)g["gun_code"] == lone)["stationName"]);
         }
 
         [Fact]

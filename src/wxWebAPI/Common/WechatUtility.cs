@@ -224,6 +224,7 @@ namespace wxWebAPI.Common
                 // Errors are logged and swallowed, so callers get an empty LCO_Station rather than
                 // null or an exception.
                 LogEvent.WebAPILoger.Error(String.Format("根据deviceCode获取station信息异常，{0}", ex));
+                station = station ?? new LCO_Station();
             }
             return station;
         }

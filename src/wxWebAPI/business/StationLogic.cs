@@ -91,8 +91,7 @@ namespace wxWebAPI.business
             GunStatusInfo info = new GunStatusInfo();
             info.gun_code = deviceCode;
             info.status_type = charge.GetGunStatus(deviceCode);
-            LCO_Station station = WechatUtility.GetStation(deviceCode);
-            info.stationName = station == null ? null : station.StationName;
+            info.stationName = WechatUtility.GetStation(deviceCode).StationName;
 
             cfg_device device = new RedisHelper((int)EnumUserRedisNum.Struct).HashGet<cfg_device>("DeviceByDeviceCode", deviceCode);
             if (device != null)
