@@ -4,10 +4,8 @@
 // WFTKeys:<mch_id>), places the order unpaid (trade_state NOTPAY) and answers in the gateway's XML (status and
 // result_code "0" on success), signed with the same key, with token_id and pay_info: the JSON the mini-program pays
 // with. GET /wftpay/orders?sub_openid=… lists the orders placed for a payer; nothing here pays an order.
-using System.Security.Cryptography;
-using System.Text;
+using static Platform.SignedXml;
 using System.Text.Json;
-using System.Xml.Linq;
 
 namespace Platform;
 
@@ -36,16 +34,9 @@ static class SwiftPassGateway
 
         app.MapPost("/wftpay/pay/gateway", async (HttpRequest request) =>
         {
-            var query = new SortedDictionary<string, string>(StringComparer.Ordinal);
-            try
-            {
-                foreach (XElement element in XDocument.Parse(await new StreamReader(request.Body).ReadToEndAsync()).Root.Elements())
-                    query[element.Name.LocalName] = element.Value;
-            }
-            catch (System.Xml.XmlException)
-            {
+            var query = await SignedXml.Read(request);
+            if (query == null)
                 return Xml(new SortedDictionary<string, string> { ["status"] = "400", ["message"] = "XML格式错误" });
-            }
 
             string key = query.TryGetValue("mch_id", out string mchId) ? app.Configuration["WFTKeys:" + mchId] : null;
             if (key == null)
@@ -102,18 +93,5 @@ static class SwiftPassGateway
             reply["sign"] = MakeSign(reply, key);
             return Xml(reply);
         });
-    }
-
-    // Gateway sign: non-empty fields but sign, sorted by name, as k=v&…&key=KEY; MD5, upper-case hex.
-    static string MakeSign(SortedDictionary<string, string> fields, string key)
-    {
-        string text = string.Join("&", fields.Where(f => f.Key != "sign" && !string.IsNullOrEmpty(f.Value)).Select(f => f.Key + "=" + f.Value)) + "&key=" + key;
-        return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text)));
-    }
-
-    static IResult Xml(SortedDictionary<string, string> fields)
-    {
-        var xml = new XElement("xml", fields.Select(f => new XElement(f.Key, f.Value)));
-        return Results.Content(xml.ToString(SaveOptions.DisableFormatting), "text/xml", Encoding.UTF8);
     }
 }

@@ -2,9 +2,7 @@
 // as PayLogic.RefundQuery calls it. It checks the request's sign with the merchant's key (setting WxPayKeys:<mch_id>)
 // and answers in WeChat's XML, signed with the same key. No refund is made here, so none exists:
 // result_code FAIL, err_code REFUNDNOTEXIST.
-using System.Security.Cryptography;
-using System.Text;
-using System.Xml.Linq;
+using static Platform.SignedXml;
 
 namespace Platform;
 
@@ -14,16 +12,9 @@ static class WxPayRefundQuery
     {
         app.MapPost("/wxpay/pay/refundquery", async (HttpRequest request) =>
         {
-            var query = new SortedDictionary<string, string>(StringComparer.Ordinal);
-            try
-            {
-                foreach (XElement element in XDocument.Parse(await new StreamReader(request.Body).ReadToEndAsync()).Root.Elements())
-                    query[element.Name.LocalName] = element.Value;
-            }
-            catch (System.Xml.XmlException)
-            {
+            var query = await SignedXml.Read(request);
+            if (query == null)
                 return Xml(new SortedDictionary<string, string> { ["return_code"] = "FAIL", ["return_msg"] = "XML格式错误" });
-            }
 
             string key = query.TryGetValue("mch_id", out string mchId) ? app.Configuration["WxPayKeys:" + mchId] : null;
             if (key == null)
@@ -47,18 +38,5 @@ static class WxPayRefundQuery
             reply["sign"] = MakeSign(reply, key);
             return Xml(reply);
         });
-    }
-
-    // WeChat Pay sign: non-empty fields but sign, sorted by name, as k=v&…&key=KEY; MD5, upper-case hex.
-    static string MakeSign(SortedDictionary<string, string> fields, string key)
-    {
-        string text = string.Join("&", fields.Where(f => f.Key != "sign" && !string.IsNullOrEmpty(f.Value)).Select(f => f.Key + "=" + f.Value)) + "&key=" + key;
-        return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text)));
-    }
-
-    static IResult Xml(SortedDictionary<string, string> fields)
-    {
-        var xml = new XElement("xml", fields.Where(f => f.Value != null).Select(f => new XElement(f.Key, f.Value)));
-        return Results.Content(xml.ToString(SaveOptions.DisableFormatting), "text/xml", Encoding.UTF8);
     }
 }
