@@ -44,7 +44,7 @@ namespace WxPayAPI
         /// </summary>
         internal double? GetStationCurrentElectricity(string stationCode)
         {
-            if (string.IsNullOrEmpty(stationCode) || !new RedisHelper(15, RedisConnectionString).HashExists("Station", stationCode))
+            if (!StationExists(stationCode))
             {
                 return null;
             }
@@ -56,7 +56,7 @@ namespace WxPayAPI
         /// </summary>
         internal List<Price> GetStationTodayElectricity(string stationCode)
         {
-            if (string.IsNullOrEmpty(stationCode) || !new RedisHelper(15, RedisConnectionString).HashExists("Station", stationCode))
+            if (!StationExists(stationCode))
             {
                 return null;
             }
@@ -68,7 +68,7 @@ namespace WxPayAPI
         /// </summary>
         internal List<Price> GetStationTodayServiceFee(string stationCode)
         {
-            if (string.IsNullOrEmpty(stationCode) || !new RedisHelper(15, RedisConnectionString).HashExists("Station", stationCode))
+            if (!StationExists(stationCode))
             {
                 return null;
             }
@@ -80,11 +80,19 @@ namespace WxPayAPI
         /// </summary>
         internal List<StrategyInfo> GetStationTodayChargeStrategy(string stationCode)
         {
-            if (string.IsNullOrEmpty(stationCode) || !new RedisHelper(15, RedisConnectionString).HashExists("Station", stationCode))
+            if (!StationExists(stationCode))
             {
                 return null;
             }
             return GetChargeStrategy(stationCode, DateTime.Now);
+        }
+
+        /// <summary>
+        /// 充电站在Redis "Station" 中
+        /// </summary>
+        private bool StationExists(string stationCode)
+        {
+            return !string.IsNullOrEmpty(stationCode) && new RedisHelper(15, RedisConnectionString).HashExists("Station", stationCode);
         }
 
         /// <summary>
