@@ -1,8 +1,7 @@
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using wxWebAPI.Common;
 
 namespace WxPayAPI.Models
 {
@@ -79,16 +78,7 @@ namespace WxPayAPI.Models
 
         public string MakeSign()
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(ToUrl() + "&key=" + m_key));
-                StringBuilder sign = new StringBuilder();
-                foreach (byte b in hash)
-                {
-                    sign.Append(b.ToString("X2"));
-                }
-                return sign.ToString();
-            }
+            return WechatUtility.ToMD5(ToUrl() + "&key=" + m_key).ToUpper();
         }
 
         public JObject ToJObject()
