@@ -33,13 +33,13 @@ namespace wxWebAPI.Tests
         [Fact]
         public void HistoryPositionIsTheTrackSinceStartTime()
         {
-            // The app sends both bounds shifted back nine hours (CarPosition.GetHistoryPosition).
             DateTime start = DateTime.Now.AddHours(-2);
-            long from = Seconds(start.AddHours(-9));
-            string imei = NewImei(from - 600, from + 600, from + 1200);
+            start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
+            long from = Seconds(start.ToUniversalTime());
+            string imei = NewImei(from - 600, from + 1800, from + 7140);
             var answer = Api.Get("CarPosition/GetHistoryPosition?iemi=" + imei + "&startTime=" + Uri.EscapeDataString(start.ToString("yyyy-MM-dd HH:mm:ss")));
             Assert.Equal(0, (int)answer["code"]);
-            Assert.Equal(new[] { from + 600, from + 1200 }, ((JArray)answer["data"]).Select(p => (long)p["time"]));
+            Assert.Equal(new[] { from + 1800, from + 7140 }, ((JArray)answer["data"]).Select(p => (long)p["time"]));
         }
 
         [Fact]

@@ -63,11 +63,8 @@ namespace wxWebAPI.business
                 access_token = redis.HashGet<CarAccessToken>("Access_token", "CarAccessToken");
             }
 
-            // Both bounds are shifted back nine hours before conversion, because GenerateTimeStamp
-            // subtracts a 1970-01-01 epoch with no time zone handling. A start of 12:00 local
-            // becomes the seconds value of 03:00 on the same day.
-            string sTime = GenerateTimeStamp(startTime.AddHours(-9));
-            string eTime = GenerateTimeStamp(DateTime.Now.AddHours(-9));
+            string sTime = GenerateTimeStamp(startTime.ToUniversalTime());
+            string eTime = GenerateTimeStamp(DateTime.UtcNow);
             string url = string.Format(GPSAPI + "api/device/track/history?accessToken={0}&imei={1}&startTime={2}&endTime={3}&coordType={4} ", access_token.accessToken, HttpUtility.UrlEncode(imei), sTime, eTime,coordType).Replace("\"", "");
             HttpResponseMessage response = new HttpResponseMessage();
             using (HttpClient hc = new HttpClient())
