@@ -211,13 +211,15 @@ namespace wxWebAPI.Tests
         [Fact]
         public async Task UploadImageSavesUnderCarsImages()
         {
-            string name = "car" + Id() + ".png";
+            string brand = "vc" + Id(), name = brand + ".png";
+            Api.Execute("INSERT INTO ev_brand(brand, brandpicture) VALUES(@brand, 'old_vc.png')", new { brand });
             var form = new MultipartFormDataContent { { new ByteArrayContent(Convert.FromBase64String(Png)), "file", name } };
             var answer = Api.Post("User/UploadImage", form);
             Assert.Equal(1, (int)answer["code"]);
             Assert.Equal("/CarsImages/" + name, (string)answer["imageUrl"]);
             using (var http = new HttpClient())
                 Assert.Equal(Convert.FromBase64String(Png), await http.GetByteArrayAsync("http://127.0.0.1:8080/CarsImages/" + name));
+            Assert.Equal(name, Api.Query<string>("SELECT brandpicture FROM ev_brand WHERE brand = @brand", new { brand }).Single());
         }
     }
 }

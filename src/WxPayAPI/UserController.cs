@@ -829,7 +829,7 @@ namespace WxPayAPI
                         string insertsql =
               string.Format("UPDATE ev_brand SET brandpicture  ='{0}'" +
                "WHERE brand = '{1}'", fileName,fileName.Substring(0, fileName.Length - 4));
-                        
+                        conn.Execute(insertsql);
                     }
                     message.Add("code", 1);
                     message.Add("description", "上传成功!");
