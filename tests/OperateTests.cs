@@ -62,11 +62,14 @@ namespace wxWebAPI.Tests
             string device = NewDevice();
             Api.HashSet(15, "DeviceInfo", device, new { DeviceCode = device, GunState = 1, OrderState = 1, StartTime = "2026-01-02 08:00:00", Current = "100.5", Voltage = "380", Power = "38.2",
                 PowerConsumption = 12.345, SOC = 55, ServiceFee = 0.8, ChargeStrategy = new[] { new { StartTime = new { Valid = true }, EndTime = new { Hour = 23, Minute = 59, Second = 59, Valid = true }, Price = 10000, Valid = true } } });
+            // The BMS signals: SOC 40 %, 400 V, 50 A, capacity 20: 400 * 50 / 1000 * 0.6 / 20 = 0.6 hours.
+            Api.HashSet(13, "ChargeProcessData", device, new { signalList = new[] { 5702, 5710, 5711, 5306 }.Zip(new[] { 40.0, 400, 50, 20 }, (id, v) => new { signalid = id, signalvalue = new[] { v } }) });
             var answer = Call("RealDataQuery", device);
             Assert.Equal("SUCCESS", (string)answer["result_code"]);
             Assert.Equal(new[] { 100.5, 380, 38.2, 55, 12.35, 80, 920 }, new[] { "current", "voltage", "power", "SOC", "consumption", "serviceFee", "electricityFee" }.Select(k => (double)answer[k]));
             Assert.Equal("充电中", (string)answer["status"]);
             Assert.Equal("充电中", (string)answer["orderStatus"]);
+            Assert.Equal("0时36分", (string)answer["remaining"]);
         }
 
         [Fact]

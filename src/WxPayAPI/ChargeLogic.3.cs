@@ -91,7 +91,7 @@ namespace WxPayAPI
                     // Rough hours to full: the product of the 5710 and 5711 readings over 1000,
                     // scaled by the remaining percentage, divided by the 5306 reading. With 400,
                     // 50, SOC 40 and capacity 20: 400*50/1000=20, *0.6=12, /20=0.6 hours.
-                    double TimeH = ((Ah * Ah / 1000) * (100 - socPercent) / 100 / Performance);
+                    double TimeH = ((Ah * capacity / 1000) * (100 - socPercent) / 100 / Performance);
                     // Hours are turned into whole seconds and the fraction is dropped, so 0.6
                     // hours becomes 2160 seconds, shown as 0时36分.
                     int TimeM = (int)(TimeH * 60 * 60);
