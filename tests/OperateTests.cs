@@ -70,6 +70,10 @@ namespace wxWebAPI.Tests
             Assert.Equal("充电中", (string)answer["status"]);
             Assert.Equal("充电中", (string)answer["orderStatus"]);
             Assert.Equal("0时36分", (string)answer["remaining"]);
+            // No fee lists and no strategy: no electricity price to show.
+            string bare = NewDevice();
+            Api.HashSet(15, "DeviceInfo", bare, new { DeviceCode = bare, Current = "1", Voltage = "1", Power = "1", ServiceFee = 0.8 });
+            Assert.Equal(0, (double)Call("RealDataQuery", bare)["electricityFee"]);
         }
 
         [Fact]

@@ -613,8 +613,9 @@ namespace WxPayAPI
                     // Without fee lists, the strategy price is divided by 1000 and the service fee
                     // is subtracted from it. For example, a price of 10000 with a service fee of
                     // 0.80 gives 10.00 - 0.80 = 9.20. If no window matches, the price is 0 and the
-                    // result is negative.
-                    result.CurrentElectricityFee = (GetCurrentElectricityFee(deviceInfo.ChargeStrategy) / 1000.0 - deviceInfo.ServiceFee).ToString("F2");
+                    // result is negative. With no strategy at all (int.MaxValue) the fee is 0.00.
+                    int strategyPrice = GetCurrentElectricityFee(deviceInfo.ChargeStrategy);
+                    result.CurrentElectricityFee = (strategyPrice == int.MaxValue ? 0 : strategyPrice / 1000.0 - deviceInfo.ServiceFee).ToString("F2");
                 }
                 result.SOC = deviceInfo.SOC;
                 result.StartTime = deviceInfo.StartTime;
