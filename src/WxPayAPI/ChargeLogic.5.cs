@@ -458,7 +458,7 @@ namespace WxPayAPI
                 jo.Add("data", "设备不可用");
                 return jo;
             }
-                List<string> chargingDevices = GetChargingDevices(userToken);
+                List<string> chargingDevices = GetChargingDevicesByUserToken(userToken);
                 if (chargingDevices != null && chargingDevices.Count >= max)
                 {
                     jo.Add("code", 3);
