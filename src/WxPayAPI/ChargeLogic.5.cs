@@ -389,7 +389,7 @@ namespace WxPayAPI
 
             var openId = redis.HashGetString("Token", userToken);
 
-            return GetChargingDevices(openId);
+            return GetChargingDevices(userToken);
 
 
         }
@@ -466,6 +466,12 @@ namespace WxPayAPI
                     return jo;
                 }
                 APP_User appUser = GetAPPUser(userToken);           
+                if (appUser == null)
+                {
+                    jo.Add("code", 0);
+                    jo.Add("data", "Token过期，请重新登陆");
+                    return jo;
+                }
                 int chargingDeviceCount = chargingDevices == null ? 0 : chargingDevices.Count;
                 if (!CheckBalance(appUser.Balance, chargingDeviceCount))
                 {
@@ -579,7 +585,7 @@ namespace WxPayAPI
            {
                if (StopCharge(info))
                {
-                   List<string> openIDDevices = GetChargingDevices(userToken);
+                   List<string> openIDDevices = GetChargingDevices(openId);
                    openIDDevices.Remove(deviceCode);
                    RedisHelper redis = new RedisHelper(15, ChargeLogic.RedisConnectionString);
                    redis.HashSet<List<string>>("ChargingDevice", openId, openIDDevices);
