@@ -389,7 +389,7 @@ namespace WxPayAPI
 
             var openId = redis.HashGetString("Token", userToken);
 
-            return GetChargingDevices(userToken);
+            return GetChargingDevices(openId);
 
 
         }
