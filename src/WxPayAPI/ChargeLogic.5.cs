@@ -255,9 +255,9 @@ namespace WxPayAPI
                         continue;
                     if (files.ContentLength > 0)
                     {                     
-                        if (!System.IO.Directory.Exists(savepath))
-                            System.IO.Directory.CreateDirectory(savepath);
-                        files.SaveAs(savepath + fileName);
+                        if (!System.IO.Directory.Exists(Path.GetDirectoryName(savepath)))
+                            System.IO.Directory.CreateDirectory(Path.GetDirectoryName(savepath));
+                        files.SaveAs(savepath);
                         userProfile.profileStr = "Profile/" + profile_name;
                         retVal = true;
                     }
