@@ -302,6 +302,7 @@ namespace WxPayAPI
             byte[] imgByte = Convert.FromBase64String(imageStr);
             System.IO.MemoryStream memstr = new System.IO.MemoryStream(imgByte, 0, imgByte.Length);
             memstr.Write(imgByte, 0, imgByte.Length);
+            memstr.Seek(0, System.IO.SeekOrigin.Begin);
             Image returnImage = Image.FromStream(memstr);
             return returnImage;
 
