@@ -450,7 +450,7 @@ namespace WxPayAPI
                     {
                         System.Threading.Thread.Sleep(3000);
                         //再拿一次，可能刷新了
-                        wxDeviceInfo = devieInfoDB.HashGet<WXDeviceInfo>("DeviceInfo", wxDeviceInfo.DeviceCode);
+                        wxDeviceInfo = devieInfoDB.HashGet<WXDeviceInfo>("DeviceInfo", wxDeviceInfo.DeviceCode) ?? wxDeviceInfo;
                     }
                     PayLogic pay = new PayLogic();
                     List<Price> priceModel = pay.GetNewServiceFee(wxDeviceInfo.StationID);
