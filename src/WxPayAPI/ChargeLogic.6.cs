@@ -369,7 +369,8 @@ namespace WxPayAPI
         public Common.EnumPayChannel GetPaymentMethod(string stationid, ref Common.EnumPayChannel paychannel,ref Common.EnumAppName app)
         {
             RedisHelper rh = new RedisHelper(15);
-            Common.EnumPayChannel result;
+            Common.EnumPayChannel result = Common.EnumPayChannel.微信;
+            app = Common.EnumAppName.领充;
             try
             {
                 Models.LCO_Station chargeStation = rh.HashGet<Models.LCO_Station>("Station", stationid);
@@ -397,11 +398,6 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 LogEvent.WebAPILoger.Error(ex);
-            }
-            finally
-            {
-                result = Common.EnumPayChannel.微信;
-                app = Common.EnumAppName.领充;
             }
             return result;
         }
