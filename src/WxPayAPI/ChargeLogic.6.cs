@@ -186,7 +186,8 @@ namespace WxPayAPI
                         catch (Exception e)
                         {
                             // Any failure undoes the invoice rows and order marks of every group,
-                            // not just the failing one.
+                            // not just the failing one, and the result is false.
+                            result = false;
                             transaction.Rollback();
                             LogEvent.WebAPILoger.Error(string.Format("InsertInvoiceIntoDb  写入数据库失败！（更新history_order_invoice，插入Invoice）Insertsql={0}，openid={1}", sb.ToString(), openid), e);
 
