@@ -268,7 +268,7 @@ namespace WxPayAPI
                         .Select(o => o.Trim().Trim('\''))
                         .Where(o => o.Length > 0)
                         .ToArray();
-                    string sql = "update history_order_invoice set state = 1 where orderid in @orders";
+                    string sql = "update histroy_order_invoice set state = 1 where orderid in @orders";
                     int count = conn.Execute(sql, new { orders });
                     if (count != 0)
                     {
