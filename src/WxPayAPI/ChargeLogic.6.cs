@@ -342,8 +342,13 @@ namespace WxPayAPI
 
                     myCommand.CommandText = selectOrderAndInvoiceIDSql;
                     // Only the first matching row's OrderID is read. It holds the comma list
-                    // written by InsertInvoiceIntoDb, e.g. "A1,A2" gives two deletes.
-                    string orderid = myCommand.ExecuteScalar().ToString();
+                    // written by InsertInvoiceIntoDb, e.g. "A1,A2" gives two deletes. No row
+                    // means no invoice to cancel, and false is returned.
+                    string orderid = myCommand.ExecuteScalar()?.ToString();
+                    if (orderid == null)
+                    {
+                        return result;
+                    }
                     string[] splitorder = orderid.Split(',');
                     // The parameter is added once, and only its value changes on each pass.
                     IDbDataParameter orderParameter = AddParameter(myCommand, "@orderid", string.Empty);
