@@ -316,6 +316,10 @@ namespace WxPayAPI
         {
             bool result = false;
             string openid = GetOpenIDByUserToken(userToken);
+            if (string.IsNullOrEmpty(openid))
+            {
+                return result;
+            }
             RedisHelper rh = new RedisHelper(15);
             using (IDbConnection myDaoConnection = wxWebAPI.Common.WechatUtility.CreateDBConnection())
             {
