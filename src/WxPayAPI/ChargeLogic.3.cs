@@ -113,7 +113,7 @@ namespace WxPayAPI
         {
             // The code may arrive as a URL with %2F, %3A or %7C still in it. These are decoded by
             // hand and only the segment after the last '/' is kept.
-            deviceCode = deviceCode.Replace("%2F", "/").Replace("%3A", ":").Replace("%7C","|").Split('/').Last();
+            deviceCode = (deviceCode ?? "").Replace("%2F", "/").Replace("%3A", ":").Replace("%7C","|").Split('/').Last();
             // The demo and test QR prefixes are checked before the length rule, so those codes
             // always report charging without looking up any real data.
             if (deviceCode.Length >= 15 && deviceCode.Substring(0, 15).Equals(DemoQRCode))
