@@ -304,8 +304,8 @@ namespace WxPayAPI
             RedisHelper redis = new RedisHelper(15, RedisConnectionString);
             //1.车辆绑定桩的vin列表
             List<string> dicVinVeh = redis.HashGet<List<string>>("VinDeviceList", "1");
-            // If the "VinDeviceList" entry is missing, HashGet gives null and this line throws.
-            if (dicVinVeh.Contains(device))
+            // If the "VinDeviceList" entry is missing, the device is not a VIN device.
+            if (dicVinVeh != null && dicVinVeh.Contains(device))
             {
                 result = true;
             }
