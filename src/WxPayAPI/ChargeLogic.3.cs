@@ -650,8 +650,8 @@ namespace WxPayAPI
             WXDeviceInfo newDeviceInfo = new WXDeviceInfo();
             RedisHelper redisTemp = new RedisHelper(5);
             // The order id is a millisecond timestamp followed by a random number from 100 to 998.
-            // A new Random on each call can repeat values when calls come close together.
-            string orderId = string.Format("{0}{1}", DateTime.Now.ToString("yyMMddHHmmssfff"), new Random().Next(100, 999));
+            // Each Random is seeded from a new GUID, so calls close together draw apart.
+            string orderId = string.Format("{0}{1}", DateTime.Now.ToString("yyMMddHHmmssfff"), new Random(Guid.NewGuid().GetHashCode()).Next(100, 999));
             string stationID = wxWebAPI.Common.WechatUtility.GetStationId(deviceCode);
             List<WxPayAPI.Models.StrategyInfo> strategy = GetChargeStrategy(stationID);
             double servPrice = GetServicePrice(stationID);
