@@ -222,10 +222,10 @@ namespace WxPayAPI
                 STimeInfo endTime = new STimeInfo(fee.endTime.Hours, fee.endTime.Minutes, fee.endTime.Seconds, true);
                 info.StartTime = startTime;
                 info.EndTime = endTime;
-                // The combined price is scaled by 1000 and cut to an int, with no rounding. For
-                // example, electricity 0.85 and service 0.40 at discount 1 give 1.25 * 1000 =
-                // 1250. Float error can make a value such as 1249.9999 become 1249.
-                info.Price = (int)((fee.price * electricityDiscount + serviceFee * serviceDiscount) * 1000);
+                // The combined price is scaled by 1000 and rounded to an int. For example,
+                // electricity 0.85 and service 0.40 at discount 1 give 1.25 * 1000 = 1250, and a
+                // float error such as 1249.9999 still gives 1250.
+                info.Price = (int)Math.Round((fee.price * electricityDiscount + serviceFee * serviceDiscount) * 1000);
                 info.Valid = true;
                 result.Add(info);
             }
