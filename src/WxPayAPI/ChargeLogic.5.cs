@@ -49,7 +49,7 @@ namespace WxPayAPI
 
                     string userSql = "SELECT * FROM lco_wxcustomer WHERE openid = @openid";
                     IEnumerable<Wxcustomer> users = conn.Query<Wxcustomer>(userSql, new { openid = loginId });
-                    if (users != null)
+                    if (users.Any())
                     {
                         user.carType = users.FirstOrDefault().carType;
                         if (users.FirstOrDefault().endurance != null && users.FirstOrDefault().plate != null && users.FirstOrDefault().productionDate != null)
