@@ -192,13 +192,14 @@ namespace WxPayAPI
                     redis_user.profile = loginID;
                     redis_user.sex = user.sex;
                     redis_user.birthday = user.birthday;
-                    redisHelper.HashSet<APP_User>("APPUser", loginID, redis_user);
                     tran.Commit();
+                    redisHelper.HashSet<APP_User>("APPUser", loginID, redis_user);
                 }
                 catch(Exception ex)
                 {
                     LogEvent.WebAPILoger.Error(string.Format("{0}更新信息失败", user), ex);
                     tran.Rollback();
+                    return null;
                 }
             }
             redis_user.profile = GetAPPUserProfile(redis_user.profile);
