@@ -231,7 +231,10 @@ namespace WxPayAPI
           {
               image = StringToImage(userProfile.profileStr);
           }
-            image.Save(savepath, System.Drawing.Imaging.ImageFormat.Png);
+            using (image)
+            {
+                image.Save(savepath, System.Drawing.Imaging.ImageFormat.Png);
+            }
             Imagepath = "/Profile/" + profile_name;
             return true;
         }
