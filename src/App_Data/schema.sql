@@ -280,9 +280,6 @@ CREATE TABLE app_recharge (
     time_end        NVARCHAR(32),
     paymenttype     INT
 );
-
--- ChargeLogic.UpdataOrderState spells the table history_order_invoice.
-CREATE SYNONYM history_order_invoice FOR histroy_order_invoice;
 GO
 
 -- The APP user with the car of its WeChat record and the integral and card counts of ChargeLogic.GetAPPUser.

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server (see Program.cs): runs the app's T-SQL on SQLite.
-// Builds the database from the T-SQL schema script (tables, synonyms, stored procedures),
+// Builds the database from the T-SQL schema script (tables and stored procedures),
 // rewrites the T-SQL forms the app's SQL uses into SQLite's dialect, runs stored procedures
 // from their CREATE PROCEDURE text, and types each result column as SQL Server would send it.
 using System.Globalization;
@@ -42,7 +42,6 @@ sealed class Engine
 
     readonly SqliteConnection db;
     readonly Dictionary<string, Proc> procs = new(StringComparer.OrdinalIgnoreCase);
-    readonly Dictionary<string, string> synonyms = new(StringComparer.OrdinalIgnoreCase);
     public readonly SemaphoreSlim Gate = new(1, 1);
 
     public Engine(string dataSource, string schema)
@@ -61,11 +60,6 @@ sealed class Engine
                 procs[proc.Groups[1].Value] = new Proc(proc.Groups[3].Value, args);
                 continue;
             }
-            batch = Regex.Replace(batch, @"\bCREATE\s+SYNONYM\s+(?:dbo\.)?(\w+)\s+FOR\s+(?:dbo\.)?(\w+)\s*;?", m =>
-            {
-                synonyms[m.Groups[1].Value] = m.Groups[2].Value;
-                return "";
-            }, I);
             if (fresh) Execute(batch, new(StringComparer.OrdinalIgnoreCase), _ => { });
         }
     }
@@ -134,7 +128,6 @@ sealed class Engine
     string Translate(string s)
     {
         s = Regex.Replace(s, @"\bdbo\.", "", I);
-        foreach (var (from, to) in synonyms) s = Regex.Replace(s, @"\b" + from + @"\b", to, I);
         s = Regex.Replace(s, @"\bisnull\s*\(", "ifnull(", I);
         s = Regex.Replace(s, @"\bgetdate\s*\(\s*\)", "datetime('now','localtime')", I);
         s = Regex.Replace(s, @"(\x01\d+\x02)\s*\+", "$1 ||");
