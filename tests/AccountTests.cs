@@ -69,6 +69,7 @@ namespace wxWebAPI.Tests
             string phone = Phone();
             SendPIN(phone);
             Assert.Equal(0, (int)CheckPIN(phone, "x")["code"]);
+            Assert.Equal("系统错误", (string)Api.Post("App/CheckPIN", new { })["error"]);
             var answer = CheckPIN(phone, Pin(phone), "App");
             Assert.Equal(1, (int)answer["code"]);
             string token = (string)answer["data"]["userToken"];

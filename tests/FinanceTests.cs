@@ -53,7 +53,7 @@ namespace wxWebAPI.Tests
         {
             var answer = Api.Get("Finance/GetCardRechargeRecord?id=x&orderby=nosuchcolumn");
             Assert.Equal(0, (int)answer["code"]);
-            Assert.NotNull(answer["error"]);
+            Assert.Equal("系统错误", (string)answer["error"]);
         }
     }
 }

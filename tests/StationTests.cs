@@ -124,6 +124,7 @@ namespace wxWebAPI.Tests
 
             Assert.Equal(new[] { near }, within(1));
             Assert.Equal(new[] { near, far }, within(5));
+            Assert.Equal("系统错误", (string)Api.Get($"Station/GetNearStationSummary?longitude={lon}&latitude={lat}&radius=-1")["error"]);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
+using Common;
 using TeldaTo.Xian.LogManager;
 using wxWebAPI.Models;
 using WxPayAPI.Models;
@@ -41,7 +42,7 @@ namespace WxPayAPI
                 // object is cleared first.
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
-                objOut.Add("error", ex.ToString());
+                objOut.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return objOut;
@@ -92,7 +93,7 @@ namespace WxPayAPI
                 // The partial object is cleared so the error reply holds only "code" and "error".
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
-                objOut.Add("error", ex.ToString());
+                objOut.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return objOut;
@@ -131,7 +132,7 @@ namespace WxPayAPI
 
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
-                objOut.Add("error", ex.ToString());
+                objOut.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return objOut;
@@ -170,7 +171,7 @@ namespace WxPayAPI
                     , login.MD5), ex);
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
-                objOut.Add("error", ex.ToString());
+                objOut.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return objOut;
@@ -209,7 +210,7 @@ namespace WxPayAPI
                 // Clears any partial output so the error reply holds only "code" and "error".
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
-                objOut.Add("error", ex.ToString());
+                objOut.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return objOut;

@@ -32,7 +32,7 @@ namespace WxPayAPI
                 LogEvent.WebAPILoger.Error(log, err);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", err.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -56,7 +56,7 @@ namespace WxPayAPI
                 LogEvent.WebAPILoger.Error(log, err);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", err.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }

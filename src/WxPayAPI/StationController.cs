@@ -56,7 +56,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetStation Error,userToken={userToken},longitude={longitude},latitude={latitude}", ex);
                 result.RemoveAll();
                 result.Add("code",0);
-                result.Add("error",ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -91,7 +91,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetStationDetail Error,stationCode={stationCode}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -127,7 +127,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetNearStationSummary Error,longitude={longitude},latitude={latitude},radius={radius}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -183,7 +183,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(message.ToString(), ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -220,7 +220,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetNearStationSummary Error,longitude={longitude},latitude={latitude},keyword={keyword}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -255,7 +255,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetCurrentElectricity Error,stationCode={stationCode}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -289,7 +289,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetCurrentElectricity Error,stationCode={stationCode}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -323,7 +323,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetCurrentElectricity Error,stationCode={stationCode}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -357,7 +357,7 @@ namespace WxPayAPI
                 WebAPILoger.Error($"GetCurrentElectricity Error,stationCode={stationCode}", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -391,7 +391,7 @@ namespace WxPayAPI
                 WebAPILoger.Error("GetOtherInfo Error", ex);
                 result.RemoveAll();
                 result.Add("code", 0);
-                result.Add("error", ex.ToString());
+                result.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return result;
         }
@@ -575,7 +575,7 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 result.Add("code", 0);
-                result.Add("data", ex.ToString());
+                result.Add("data", ErrorDesc.SYSTEM_ERROR);
                 WebAPILoger.Error(ex);
             }
             return result;

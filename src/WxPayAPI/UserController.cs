@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
+using Common;
 using System.Data.SqlClient;
 using WxPayAPI;
 using Newtonsoft.Json;
@@ -36,7 +37,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - CheckAPPVersion Error,version={0}", version), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return message;
@@ -78,7 +79,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - SendPIN Error,phoneNum={0},RequestTime={1},MD5={2}", requestInfo.PhoneNum, requestInfo.RequestTime, requestInfo.MD5), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return message;
@@ -108,7 +109,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - CheckPIN Error,PhoneNum={0},PIN={1}。", phoneNumCode.Key, phoneNumCode.Value), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return message;
@@ -145,7 +146,8 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("data", string.Format("更改手机号出错+{0}", ex.ToString()));
+                WebAPILoger.Error("CheckAndUpdatePhone Error", ex);
+                message.Add("data", "更改手机号出错");
             }
 
             return message;
@@ -176,7 +178,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - APPLogin Error,login.PhoneNum={0},login.DeviceID={1},login.MD5={2}", login.PhoneNum, login.DeviceID, login.MD5), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
 
             return message;
@@ -200,7 +202,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - GetAPPUser Error,userToken={0}", userToken), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -231,7 +233,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - GetAPPUserBalance Error,userToken={0}", userToken), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -264,7 +266,7 @@ namespace WxPayAPI
                     , e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -332,7 +334,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("GetHistoryRecharge userToken={0}", userToken), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -365,7 +367,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - APPStartCharge Error,userToken={0}", userToken), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -388,7 +390,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - APPStartCharge Error,deviceCode={0}", deviceCode), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -421,7 +423,7 @@ namespace WxPayAPI
                 WebAPILoger.Error(string.Format("OrdersController - APPStartCharge Error,userToken={0}, deviceCode={1}", userToken, deviceCode), e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -454,7 +456,7 @@ namespace WxPayAPI
                 WebAPILoger.Error("OrdersController - GetShareInfo Error", e);
                 message.RemoveAll();
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -523,8 +525,8 @@ namespace WxPayAPI
             catch (Exception e)
             {
                 message.Add("code", 0);
-                message.Add("error", e.ToString());
-                WebAPILoger.Error("获取用户手机号异常");
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
+                WebAPILoger.Error("获取用户手机号异常", e);
             }
             message.Add("phoneNumber", strPhone);
             return message;
@@ -568,7 +570,7 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("data", ex.ToString());
+                message.Add("data", ErrorDesc.SYSTEM_ERROR);
                 WebAPILoger.Error("保存收藏信息失败", ex);
             }
 
@@ -611,7 +613,7 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("error", ex.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
                 WebAPILoger.Error("获取收藏终端信息失败", ex);
             }
 
@@ -654,7 +656,7 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("error", ex.ToString());
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
                 WebAPILoger.Error("获取收藏场站信息失败", ex);
             }
 
@@ -699,7 +701,7 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("data", ex.ToString());
+                message.Add("data", ErrorDesc.SYSTEM_ERROR);
                 WebAPILoger.Error("删除收藏信息失败", ex);
             }
 
@@ -721,8 +723,9 @@ namespace WxPayAPI
             }
             catch (Exception ex)
             {
+                WebAPILoger.Error("GetTotalCarsCompany Error", ex);
                 message["code"] = 0;
-                message.Add("data", ex.ToString());
+                message.Add("data", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
@@ -751,7 +754,8 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("data", string.Format("出错原因{0}", ex));
+                WebAPILoger.Error("getCarTypeByCarCompany Error", ex);
+                message.Add("data", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
 
@@ -780,8 +784,9 @@ namespace WxPayAPI
             }
             catch (Exception ex)
             {
+                WebAPILoger.Error("bindCar Error", ex);
                 message.Add("code", -10);
-                message.Add("data", ex.ToString());
+                message.Add("data", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
 
@@ -878,7 +883,8 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 message.Add("code", 0);
-                message.Add("data", string.Format("fail,{0}", ex));
+                WebAPILoger.Error("GetAlarmInfo Error", ex);
+                message.Add("data", "fail");
             }
             return message;
         }

@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Web.Http;
+using Common;
 using static TeldaTo.Xian.LogManager.LogEvent;
 using WxPayAPI;
 using WxPayAPI.Models;
@@ -49,7 +50,7 @@ namespace wxWebAPI.Controllers
                 // and "error".
                 jsonResult.RemoveAll();
                 jsonResult.Add("code", 0);
-                jsonResult.Add("error", ex.ToString());
+                jsonResult.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return jsonResult;
         }
