@@ -87,9 +87,9 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 LogEvent.WebAPILoger.Error(string.Format("OrdersController - SendPIN Error,phoneNum={0},RequestTime={1},MD5={2}"
-                                , requestInfo.PhoneNum
-                                , requestInfo.RequestTime
-                                , requestInfo.MD5), ex);
+                                , requestInfo?.PhoneNum
+                                , requestInfo?.RequestTime
+                                , requestInfo?.MD5), ex);
                 // The partial object is cleared so the error reply holds only "code" and "error".
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
@@ -166,9 +166,9 @@ namespace WxPayAPI
             catch (Exception ex)
             {
                 LogEvent.WebAPILoger.Error(string.Format("OrdersController - APPLogin Error,login.PhoneNum={0},login.DeviceID={1},login.MD5={2}"
-                    , login.PhoneNum
-                    , login.DeviceID
-                    , login.MD5), ex);
+                    , login?.PhoneNum
+                    , login?.DeviceID
+                    , login?.MD5), ex);
                 objOut.RemoveAll();
                 objOut.Add("code", 0);
                 objOut.Add("error", ErrorDesc.SYSTEM_ERROR);

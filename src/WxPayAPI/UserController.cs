@@ -76,7 +76,7 @@ namespace WxPayAPI
             }
             catch (Exception e)
             {
-                WebAPILoger.Error(string.Format("OrdersController - SendPIN Error,phoneNum={0},RequestTime={1},MD5={2}", requestInfo.PhoneNum, requestInfo.RequestTime, requestInfo.MD5), e);
+                WebAPILoger.Error(string.Format("OrdersController - SendPIN Error,phoneNum={0},RequestTime={1},MD5={2}", requestInfo?.PhoneNum, requestInfo?.RequestTime, requestInfo?.MD5), e);
                 message.RemoveAll();
                 message.Add("code", 0);
                 message.Add("error", ErrorDesc.SYSTEM_ERROR);
@@ -175,7 +175,7 @@ namespace WxPayAPI
             }
             catch (Exception e)
             {
-                WebAPILoger.Error(string.Format("OrdersController - APPLogin Error,login.PhoneNum={0},login.DeviceID={1},login.MD5={2}", login.PhoneNum, login.DeviceID, login.MD5), e);
+                WebAPILoger.Error(string.Format("OrdersController - APPLogin Error,login.PhoneNum={0},login.DeviceID={1},login.MD5={2}", login?.PhoneNum, login?.DeviceID, login?.MD5), e);
                 message.RemoveAll();
                 message.Add("code", 0);
                 message.Add("error", ErrorDesc.SYSTEM_ERROR);
@@ -261,8 +261,8 @@ namespace WxPayAPI
             catch (Exception e)
             {
                 WebAPILoger.Error(
-                    string.Format("OrdersController - UpdateAPPUser Error,userToken={0},user.loginid={1},", userToken, user.loginid) +
-                    string.Format("user.nickname={0},user.sex={1},user.birthday={2}", user.nickname, user.sex, user.birthday)
+                    string.Format("OrdersController - UpdateAPPUser Error,userToken={0},user.loginid={1},", userToken, user?.loginid) +
+                    string.Format("user.nickname={0},user.sex={1},user.birthday={2}", user?.nickname, user?.sex, user?.birthday)
                     , e);
                 message.RemoveAll();
                 message.Add("code", 0);

@@ -45,7 +45,7 @@ namespace wxWebAPI.Controllers
             }
             catch (Exception ex)
             {
-                WebAPILoger.Error(string.Format("OrdersController - WXMINAPay Error,param={0}", param.ToString()), ex);
+                WebAPILoger.Error(string.Format("OrdersController - WXMINAPay Error,param={0}", param), ex);
                 // Clears any fields added before the exception so the reply carries only "code" 0
                 // and "error".
                 jsonResult.RemoveAll();
