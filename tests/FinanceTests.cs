@@ -24,6 +24,7 @@ namespace wxWebAPI.Tests
         public void RechargeRecordListsTheCustomersRechargesNewestFirst()
         {
             string customer = PutCardLog(out string card);
+            Api.Execute("INSERT INTO cfg_card(cardid, customerid) VALUES(@card, @customer)", new { card = "8" + card, customer });
             var data = Api.Get($"Finance/GetRechargeRecord?id={customer}")["data"];
             Assert.Equal(new[] { 100, 3000, 500 }, data.Select(r => (int)r["record"]));
             Assert.All(data, r => Assert.Equal(card, (string)r["payer"]));
@@ -35,6 +36,7 @@ namespace wxWebAPI.Tests
             PutCardLog(out string card);
             var data = Api.Get($"Finance/GetCardRechargeRecord?id={card.Substring(0, 7)}&orderby=record&desc=false")["data"];
             Assert.Equal(new[] { 100, 500, 3000 }, data.Select(r => (int)r["record"]));
+            Assert.Empty(Api.Get("Finance/GetCardRechargeRecord?id=")["data"]);
         }
 
         [Fact]

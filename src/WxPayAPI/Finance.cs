@@ -22,7 +22,7 @@ namespace WxPayAPI
             List<RechargeRecord> recordList = new List<RechargeRecord>();
 
             IEnumerable<CardLog> cardLogs = new List<CardLog>();
-            cardLogs = GetCardLog(id + "%", id, start, end, recordMin, recordMax, 1, "recordtime", true);
+            cardLogs = GetCardLog(LikePrefix(id), id, start, end, recordMin, recordMax, 1, "recordtime", true);
             foreach (CardLog cardLog in cardLogs)
             {
                 recordList.Add(new RechargeRecord(cardLog.id, cardLog.customerid, cardLog.record, cardLog.recordtime, "电卡", cardLog.cardid));
@@ -35,7 +35,7 @@ namespace WxPayAPI
         {
             List<RechargeRecordCard> recordList = new List<RechargeRecordCard>();
             IEnumerable<CardLog> cardLogs = new List<CardLog>();
-            cardLogs = GetCardLog(id + "%", id, start, end, recordMin, recordMax, 1, orderby, desc);
+            cardLogs = GetCardLog(LikePrefix(id), id, start, end, recordMin, recordMax, 1, orderby, desc);
             foreach (CardLog cardLog in cardLogs)
             {
                 recordList.Add(new RechargeRecordCard(cardLog.id, cardLog.cardid, cardLog.customerid, cardLog.record, cardLog.recordtime, "电卡", cardLog.cardid));
@@ -57,8 +57,8 @@ namespace WxPayAPI
                 DynamicParameters parameters = new DynamicParameters();
                 parameters.Add("customerid", customerid);
                 parameters.Add("cardid", cardid);
-                string sql = "SELECT cardlog.* FROM cardlog LEFT JOIN cfg_card ON cardlog.customerid = cfg_card.customerid "
-                    + "WHERE (cfg_card.customerid = @customerid OR cardlog.cardid LIKE @cardid) "
+                string sql = "SELECT cardlog.* FROM cardlog "
+                    + "WHERE (cardlog.customerid IN (SELECT customerid FROM cfg_card WHERE customerid = @customerid) OR cardlog.cardid LIKE @cardid ESCAPE '\\') "
                     + string.Format("AND cardlog.record >= {0} AND cardlog.record < {1} ", recordMin, recordMax)
                     + string.Format("AND cardlog.type = {0} ", type);
                 if (start.HasValue)
@@ -90,6 +90,14 @@ namespace WxPayAPI
             }
 
             return cardLog;
+        }
+
+        /// <summary>
+        /// The LIKE pattern of the cards whose id starts with id, its wildcards escaped; no card for an empty id.
+        /// </summary>
+        private static string LikePrefix(string id)
+        {
+            return string.IsNullOrEmpty(id) ? null : id.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_").Replace("[", "\\[") + "%";
         }
 
         private static string QuoteIdentifier(string name)
