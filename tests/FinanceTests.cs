@@ -40,14 +40,14 @@ namespace wxWebAPI.Tests
         }
 
         [Fact]
-        public void BoundsKeepTheMinimumAndTheEndDayAndDropTheMaximumAndTheStartInstant()
+        public void BoundsKeepTheMinimumTheStartInstantAndTheEndDayAndDropTheMaximum()
         {
             string customer = PutCardLog(out _);
             var byRecord = Api.Get($"Finance/GetRechargeRecord?id={customer}&recordMin=500&recordMax=3000")["data"];
             Assert.Equal(new[] { 500 }, byRecord.Select(r => (int)r["record"]));
-            // start is exclusive (2026-03-01 10:00 is dropped), end keeps the whole end day.
+            // start keeps its instant (2026-03-01 10:00), end keeps the whole end day.
             var byDate = Api.Get($"Finance/GetCardRechargeRecord?id={customer}&start=2026-03-01T10:00:00&end=2026-03-02")["data"];
-            Assert.Equal(new[] { 3000 }, byDate.Select(r => (int)r["record"]));
+            Assert.Equal(new[] { 3000, 500 }, byDate.Select(r => (int)r["record"]));
         }
 
         [Fact]

@@ -63,8 +63,8 @@ namespace WxPayAPI
                     + string.Format("AND cardlog.type = {0} ", type);
                 if (start.HasValue)
                 {
-                    // The start bound is exclusive.
-                    sql += "AND cardlog.recordtime > @start ";
+                    // The start bound is inclusive, as the end date is.
+                    sql += "AND cardlog.recordtime >= @start ";
                     parameters.Add("start", start.Value);
                 }
                 if (end.HasValue)
