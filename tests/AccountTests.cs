@@ -133,6 +133,11 @@ namespace wxWebAPI.Tests
                 string data = Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
                 var answer = Api.Get($"User/DecryptPhoneNumber?userToken={token}&encryptedData={Uri.EscapeDataString(data)}&iv={Uri.EscapeDataString(Convert.ToBase64String(aes.IV))}&nickname=n");
                 Assert.Equal(phone, (string)answer["phoneNumber"]);
+                plain = Encoding.UTF8.GetBytes(new JObject { ["watermark"] = new JObject { ["appid"] = "wx1" } }.ToString());
+                data = Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+                answer = Api.Get($"User/DecryptPhoneNumber?userToken={token}&encryptedData={Uri.EscapeDataString(data)}&iv={Uri.EscapeDataString(Convert.ToBase64String(aes.IV))}&nickname=n");
+                Assert.Equal(0, (int)answer["code"]);
+                Assert.Null(answer["watermark"]);
             }
             Assert.Equal(phone, (string)Api.Get("User/GetPhoneNumber?userToken=" + token)["phoneNumber"]);
             Assert.Equal(phone, Api.Query<string>("SELECT phone FROM lco_wxcustomer WHERE openid = @openid", new { openid }).Single());

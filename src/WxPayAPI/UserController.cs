@@ -494,6 +494,9 @@ namespace WxPayAPI
             catch(Exception e)
             {
                 WebAPILoger.Error(string.Format("保存手机号失败！nickname={0},e={1}", nickname, e));
+                message.RemoveAll();
+                message.Add("code", 0);
+                message.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return message;
         }
