@@ -400,7 +400,13 @@ namespace WxPayAPI
         public JObject rate()
         {
             JObject result = new JObject();
-            int rating = int.Parse(HttpContext.Current.Request["rating"]);
+            int rating;
+            if (!int.TryParse(HttpContext.Current.Request["rating"], out rating))
+            {
+                result.Add("code", 0);
+                result.Add("data", ErrorDesc.PARAM_ERROR);
+                return result;
+            }
             string stationId = HttpContext.Current.Request["stationId"];
             StationLogic stationLogic = new StationLogic();
             stationLogic.updateRate(stationId, rating);
