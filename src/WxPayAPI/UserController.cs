@@ -836,12 +836,12 @@ namespace WxPayAPI
                     {
                         string insertsql =
               string.Format("UPDATE ev_brand SET brandpicture  ='{0}'" +
-               "WHERE brand = '{1}'", fileName,fileName.Substring(0, fileName.Length - 4));
+               "WHERE brand = '{1}'", fileName, Path.GetFileNameWithoutExtension(fileName));
                         conn.Execute(insertsql);
                     }
-                    message.Add("code", 1);
-                    message.Add("description", "上传成功!");
-                    message.Add("imageUrl", imageUrl);
+                    message["code"] = 1;
+                    message["description"] = "上传成功!";
+                    message["imageUrl"] = imageUrl;
                 }
             }
             catch (Exception ex)
