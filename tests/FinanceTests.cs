@@ -24,6 +24,7 @@ namespace wxWebAPI.Tests
         public void RechargeRecordListsTheCustomersRechargesNewestFirst()
         {
             string customer = PutCardLog(out string card);
+            Api.Execute("INSERT INTO cfg_card(cardid, customerid) VALUES(@card, @customer)", new { card = "8" + card, customer });
             var data = Api.Get($"Finance/GetRechargeRecord?id={customer}")["data"];
             Assert.Equal(new[] { 100, 3000, 500 }, data.Select(r => (int)r["record"]));
             Assert.All(data, r => Assert.Equal(card, (string)r["payer"]));
@@ -35,17 +36,18 @@ namespace wxWebAPI.Tests
             PutCardLog(out string card);
             var data = Api.Get($"Finance/GetCardRechargeRecord?id={card.Substring(0, 7)}&orderby=record&desc=false")["data"];
             Assert.Equal(new[] { 100, 500, 3000 }, data.Select(r => (int)r["record"]));
+            Assert.Empty(Api.Get("Finance/GetCardRechargeRecord?id=")["data"]);
         }
 
         [Fact]
-        public void BoundsKeepTheMinimumAndTheEndDayAndDropTheMaximumAndTheStartInstant()
+        public void BoundsKeepTheMinimumTheStartInstantAndTheEndDayAndDropTheMaximum()
         {
             string customer = PutCardLog(out _);
             var byRecord = Api.Get($"Finance/GetRechargeRecord?id={customer}&recordMin=500&recordMax=3000")["data"];
             Assert.Equal(new[] { 500 }, byRecord.Select(r => (int)r["record"]));
-            // start is exclusive (2026-03-01 10:00 is dropped), end keeps the whole end day.
+            // start keeps its instant (2026-03-01 10:00), end keeps the whole end day.
             var byDate = Api.Get($"Finance/GetCardRechargeRecord?id={customer}&start=2026-03-01T10:00:00&end=2026-03-02")["data"];
-            Assert.Equal(new[] { 3000 }, byDate.Select(r => (int)r["record"]));
+            Assert.Equal(new[] { 3000, 500 }, byDate.Select(r => (int)r["record"]));
         }
 
         [Fact]
@@ -53,7 +55,7 @@ namespace wxWebAPI.Tests
         {
             var answer = Api.Get("Finance/GetCardRechargeRecord?id=x&orderby=nosuchcolumn");
             Assert.Equal(0, (int)answer["code"]);
-            Assert.NotNull(answer["error"]);
+            Assert.Equal("系统错误", (string)answer["error"]);
         }
     }
 }

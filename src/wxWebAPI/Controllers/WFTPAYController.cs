@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Web.Http;
+using Common;
 using static TeldaTo.Xian.LogManager.LogEvent;
 using WxPayAPI;
 using WxPayAPI.Models;
@@ -44,12 +45,12 @@ namespace wxWebAPI.Controllers
             }
             catch (Exception ex)
             {
-                WebAPILoger.Error(string.Format("OrdersController - WXMINAPay Error,param={0}", param.ToString()), ex);
+                WebAPILoger.Error(string.Format("OrdersController - WXMINAPay Error,param={0}", param), ex);
                 // Clears any fields added before the exception so the reply carries only "code" 0
                 // and "error".
                 jsonResult.RemoveAll();
                 jsonResult.Add("code", 0);
-                jsonResult.Add("error", ex.ToString());
+                jsonResult.Add("error", ErrorDesc.SYSTEM_ERROR);
             }
             return jsonResult;
         }
