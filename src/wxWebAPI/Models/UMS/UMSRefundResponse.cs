@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json;
 
 namespace wxWebAPI.Models.UMS
@@ -40,9 +44,16 @@ namespace wxWebAPI.Models.UMS
         public string payTime { get; set; }
         public string settleDate { get; set; }
         public string sign { get; set; }
+        /// <summary>
+        /// True when sign is the MD5, in upper-case hex, of the non-empty fields but sign, in ASCII order of
+        /// name as name=value joined by &amp;, followed by the key.
+        /// </summary>
         public bool CheckSign(string key)
         {
-            bool flag = true;
+            var fields = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(this));
+            string text = string.Join("&", fields.Where(f => f.Key != "sign" && !string.IsNullOrEmpty(f.Value)).OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => f.Key + "=" + f.Value));
+            byte[] hash = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text + key));
+            bool flag = sign == BitConverter.ToString(hash).Replace("-", "");
 
             return flag;
         }
