@@ -10,8 +10,7 @@ namespace wxWebAPI.Common
     {
         Task IJob.Execute(IJobExecutionContext context)
         {
-            // The task is created but never started, so anything awaiting it would not complete.
-            Task task = new Task(() => {
+            Task task = Task.Run(() => {
 
               
             });
