@@ -63,15 +63,15 @@ namespace wxWebAPI.Common
             aes.IV = Encoding.UTF8.GetBytes(iv);
             // Ciphertext length is an upper bound for plaintext because padding only adds bytes.
             byte[] resultArray = new byte[toEncryptArray.Length];
-            int readCount;
+            int readCount = 0, read;
 
             using (var ms = new MemoryStream(toEncryptArray))
             {
                 using (var cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Read))
                 {
-                    // A single Read call supplies the count used below; only readCount bytes are
-                    // decoded, so padding left in the buffer is ignored.
-                    readCount = cs.Read(resultArray, 0, resultArray.Length);
+                    // Read may return fewer bytes than asked, so it is called until the end of the
+                    // plaintext; only readCount bytes are decoded, so the rest of the buffer is ignored.
+                    while ((read = cs.Read(resultArray, readCount, resultArray.Length - readCount)) > 0) readCount += read;
                     cs.Close();
                     ms.Close();
                 }
