@@ -152,8 +152,8 @@ namespace wxWebAPI.business
                 WebAPILoger.Error("");
             }
 
-            // The decrypted bytes are read as UTF-8 text.
-            return System.Text.Encoding.UTF8.GetString(decrypted);
+            // The decrypted bytes are read as UTF-8 text; a failed decryption gives null.
+            return decrypted == null ? null : System.Text.Encoding.UTF8.GetString(decrypted);
         }
 
 
