@@ -59,19 +59,21 @@ namespace wxWebAPI.business
             var data = new RedisHelper((int)EnumUserRedisNum.WeiXin);
             try
             {
-                // The phone goes into Redis before the database row is written. If
-                // SaveUserAndPhone fails, it logs and returns false, and that result is ignored
-                // here, so Redis can hold a phone the table lacks.
+                // The phone goes into Redis only after the database row is written, so Redis never
+                // holds a phone the table lacks.
                 var openid = data.HashGetString("Token", userToken);
+                if (!SaveUserAndPhone(openid, phoneNumber, nickname))
+                {
+                    throw new Exception("保存用户手机号失败");
+                }
                 data.HashSet<string>("UserAndPhone", openid, phoneNumber);
-                SaveUserAndPhone(openid, phoneNumber, nickname);
             }
             catch (Exception)
             {
 
-                // Exceptions are logged and swallowed, so the caller gets no signal that binding
-                // failed.
+                // Exceptions are logged and thrown on, so the caller learns that binding failed.
                 WebAPILoger.Error(string.Format("保存手机号信息失败！phoneNumber={0},nickname={1}", phoneNumber, nickname));
+                throw;
             }
         }
 
