@@ -130,9 +130,9 @@ namespace wxWebAPI.Tests
         public void NearStationGivesScoreLastChargeImagesAndTheFavouritesOfThePhone()
         {
             var (lon, lat) = Spot();
-            string a = Station(lon, lat), b = Station(lon + 0.01, lat);
+            string a = Station(lon, lat), b = Station(lon + 0.01, lat), c = Station(lon + 0.02, lat);
             Api.Execute("INSERT INTO lco_faults(stationid, rate, Auditing, iscompany, state, isexist) VALUES(@a, 2, 0, 0, 0, 0)", new { a });
-            Api.Execute("INSERT INTO histroy_order_cost(stationid, endtime) VALUES(@a, @end)", new { a, end = DateTime.Now.AddHours(-3) });
+            Api.Execute("INSERT INTO histroy_order_cost(stationid, endtime) VALUES(@a, @end), (@c, @old)", new { a, end = DateTime.Now.AddHours(-3), c, old = DateTime.Now.AddYears(-3) });
             // The user's phone is shared by another WeChat account that saved station b.
             string token = WxUser(out string openid), phone = "139" + rnd.Next(10000000, 99999999), other = "o" + Guid.NewGuid().ToString("N");
             Api.HashSet(15, "UserAndPhone", openid, phone);
@@ -146,11 +146,11 @@ namespace wxWebAPI.Tests
                 var answer = Api.Get($"Station/GetNearStation?longitude={lon}&latitude={lat}&radius=5&stationType=0&chargeGunType=0&isParkingFree=&isWorking=&usertoken={token}");
 
                 Assert.Equal(1, (int)answer["code"]);
-                var mine = answer["data"].Where(s => (string)s["StationId"] == a || (string)s["StationId"] == b).ToList();
-                Assert.Equal(new[] { a, b }, mine.Select(s => (string)s["StationId"]));
-                Assert.Equal(new[] { 2.0, 5.0 }, mine.Select(s => (double)s["Score"]));
-                Assert.Equal(new[] { "3小时前", "暂无" }, mine.Select(s => (string)s["LastSuccessTime"]));
-                Assert.Equal(new[] { 0, 1 }, mine.Select(s => (int)s["IsCollect"]));
+                var mine = answer["data"].Where(s => new[] { a, b, c }.Contains((string)s["StationId"])).ToList();
+                Assert.Equal(new[] { a, b, c }, mine.Select(s => (string)s["StationId"]));
+                Assert.Equal(new[] { 2.0, 5.0, 5.0 }, mine.Select(s => (double)s["Score"]));
+                Assert.Equal(new[] { "3小时前", "暂无", "3年前" }, mine.Select(s => (string)s["LastSuccessTime"]));
+                Assert.Equal(new[] { 0, 1, 0 }, mine.Select(s => (int)s["IsCollect"]));
                 Assert.Equal($"stationImages/{a}/1.jpg", (string)Assert.Single(mine[0]["Images"]));
             }
             finally

@@ -174,9 +174,7 @@ namespace wxWebAPI.Common
 
         static long toYears(long date)
         {
-            // Divides months by 365, so this is near zero for any realistic span and the
-            // at-least-1 rule in format takes over.
-            return toMonths(date) / 365L;
+            return toDays(date) / 365L;
         }
 
 
