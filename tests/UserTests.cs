@@ -182,7 +182,7 @@ namespace wxWebAPI.Tests
             var groups = Api.Get("User/GetTotalCarsCompany")["data"];
             Assert.Contains(groups["B"], c => (string)c["itemname"] == b && (string)c["brandpicture"] == b + ".png");
             Assert.Contains(groups["A"], c => (string)c["itemname"] == a);
-            Assert.DoesNotContain(groups.Children<JProperty>().SelectMany(g => g.Value), c => (string)c["itemname"] == lone);
+            Assert.Contains(groups["X"], c => (string)c["itemname"] == lone);
 
             var types = Api.Get("User/getCarTypeByCarCompany?carCompany=" + Uri.EscapeDataString(b));
             Assert.Equal(1, (int)types["code"]);

@@ -101,9 +101,7 @@ namespace wxWebAPI.Common
         public static string format(DateTime date)
         {
             long delta = ConvertDataTimeToLong(date);
-            // Detects DateTime.MinValue by its text, which depends on the current culture's date
-            // format.
-            if(date.ToString() == "0001/1/1 0:00:00")
+            if(date == DateTime.MinValue)
             {
                 return "暂无";
             }else if (delta < 1L * ONE_MINUTE)
@@ -188,9 +186,8 @@ namespace wxWebAPI.Common
             TimeSpan ts = DateTime.Now.Subtract(dt);
             long st = ts.Ticks;
 
-            // Dropping the last four digits divides ticks by 10,000, giving milliseconds; e.g.
-            // 1,234,560,000 ticks becomes 123,456 ms.
-            st = long.Parse(st.ToString().Substring(0, st.ToString().Length - 4));
+            // Ticks divided by 10,000 give milliseconds; e.g. 1,234,560,000 ticks becomes 123,456 ms.
+            st = st / 10000;
             return st;
         }
 
@@ -296,9 +293,8 @@ namespace wxWebAPI.Common
         /// <returns></returns>
         public static string getSign(Dictionary<string, Object> dic)
         {
-            // Default string ordering here is culture-aware, unlike the ordinal sort in
-            // JsonUtil.sortdic, so key order can differ between the two.
-            var ICPayDicSorted = from objDic in dic orderby objDic.Key ascending select objDic;
+            // Keys in ordinal (ASCII) order, as in JsonUtil.sortdic.
+            var ICPayDicSorted = dic.OrderBy(objDic => objDic.Key, StringComparer.Ordinal);
             StringBuilder builder = new StringBuilder("");
             foreach (KeyValuePair<string, object> pair in ICPayDicSorted)
             {
