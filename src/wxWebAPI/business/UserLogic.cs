@@ -292,9 +292,10 @@ namespace wxWebAPI.business
                 // The first two bytes come from Encoding.Default, which depends on the server's
                 // code page, so the grouping depends on that setting.
                 Byte[] cnByte = System.Text.Encoding.Default.GetBytes(carName.itemname);
-                if (cnByte.Length == 1)
+                if (cnByte[0] < 128)
                 {
-                    // Names that encode to a single byte are left out of every group.
+                    // A name that starts with a Latin letter or a digit goes under that character, upper-cased.
+                    PushToDic(carsCompany, carName.itemname.Substring(0, 1).ToUpper(), carName);
                     continue;
                 }
                 int i1 = (short)(cnByte[0]);
