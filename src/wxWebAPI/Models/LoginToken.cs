@@ -25,15 +25,14 @@ namespace wxWebAPI.Models
         {
         }
         /// <summary>
-        /// The expiry is fixed at now plus 7200 s and ignores the lifetime in
-        /// QueryToken.TokenAvailableTime. A token issued at 10:00 is taken as expiring at 12:00.
+        /// The expiry is now plus the lifetime in QueryToken.TokenAvailableTime, in seconds.
         /// </summary>
         public LoginToken(QueryToken queryToken, string operatorSecret)
         {
             this.OperatorID = queryToken.OperatorID;
             this.OperatorSecret = operatorSecret;
             this.Token = queryToken.AccessToken;
-            this.ExpireTime = DateTime.Now.AddSeconds(7200);
+            this.ExpireTime = DateTime.Now.AddSeconds(queryToken.TokenAvailableTime);
         }
     }
 }
