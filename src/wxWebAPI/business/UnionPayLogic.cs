@@ -69,9 +69,9 @@ namespace wxWebAPI.business
             payData.SetValue("appid", "YOUR_APP_ID");
             payData.SetValue("accessToken", accessToken);
             payData.SetValue("openId", openid);
-            payData.SetValue("backendToken", redis.HashGetString("Access_token", "backendToken"));
+            payData.SetValue("backendToken", redis.HashGet<backToken>("Access_token", "backendToken").backendToken);
 
-            string response = HttpService.Post(payData.ToString(), url, false, 6);
+            string response = HttpService.Post(payData.ToJson(), url, false, 6);
             redis.HashSet<string>("UnionPayPhone", openid, response);
         }
         public static string UrlDecode(string url, System.Text.Encoding encoding)
@@ -108,7 +108,7 @@ namespace wxWebAPI.business
                 try
                 {
                     redis.HashSet<string>("UnionPayData", response["reqReserved"].Split('~')[1], "success");
-                    bool payResult = wapQuery(response["orderId"], response["merId"]);
+                    bool payResult = wapQuery(response["orderId"], response["merId"], response["txnTime"]);
 
 
                     if (payResult)
@@ -1099,7 +1099,7 @@ namespace wxWebAPI.business
         /// 交易状态查询接口
         /// </summary>
         /// <returns></returns>
-        public bool wapQuery(string orderId, string merId)
+        public bool wapQuery(string orderId, string merId, string txnTime)
         {
             bool payResult = false;
 
@@ -1115,7 +1115,7 @@ namespace wxWebAPI.business
             contentData["channelType"] = "07";
             contentData["orderId"] = orderId;
             contentData["merId"] = merId;
-            contentData["txnTime"] = DateTime.Now.ToString("yyyyMMddHHmmss");
+            contentData["txnTime"] = txnTime;
 
             Union.AcpService.Sign(contentData, System.Text.Encoding.UTF8);
 
@@ -1179,7 +1179,7 @@ namespace wxWebAPI.business
         /// <returns></returns>
         public bool JoinNoPassword(string accessToken)
         {
-            string backendToken = redis.HashGet<backendTokenResult>("Access_token", "backendToken").@params.backendToken;
+            string backendToken = redis.HashGet<backToken>("Access_token", "backendToken").backendToken;
             bool flag = false;
 
             string url = "https://open.95516.com/open/access/1.0/contract.apply";
@@ -1221,11 +1221,12 @@ namespace wxWebAPI.business
             {
                 LogEvent.WebAPILoger.Info($"取消免密支付权限，存在正在进行的订单 openid={openid},chargingdevice={list}");
                 a = "取消免密支付权限，存在正在进行的订单";
+                return a;
 
             }
 
             string url = "https://open.95516.com/open/access/1.0/contract.relieve";
-            string backendToken = redis.HashGet<backendTokenResult>("Access_token", "backendToken").@params.backendToken;
+            string backendToken = redis.HashGet<backToken>("Access_token", "backendToken").backendToken;
             WxPayData payData = new WxPayData();
             payData.SetValue("appId", "YOUR_APP_ID");
 
@@ -1252,7 +1253,7 @@ namespace wxWebAPI.business
 
 
             string openid = WechatUtility.GetOpenIDByUserToken(accessToken);
-            string backendToken = redis.HashGet<backendTokenResult>("Access_token", "backendToken").@params.backendToken;
+            string backendToken = redis.HashGet<backToken>("Access_token", "backendToken").backendToken;
             WXPayData payData = new WXPayData();
             payData.SetValue("appId", "YOUR_APP_ID");
             payData.SetValue("openId", openid);
@@ -1324,7 +1325,7 @@ namespace wxWebAPI.business
                     if ("00" == respCode)
                     {
                         //成功
-                        smsCode = rspData["TN"];
+                        smsCode = rspData["tn"];
                     }
                     else
                     {
@@ -1358,6 +1359,7 @@ namespace wxWebAPI.business
             contentData["version"] = SDKConfig.Version;
             contentData["encoding"] = "UTF-8";
             contentData["txnType"] = "00";
+            contentData["txnSubType"] = "00";
             contentData["bizType"] = "000201";
             contentData["signMethod"] = SDKConfig.SignMethod;           //签名方法
             contentData["channelType"] = "08";
@@ -1384,7 +1386,7 @@ namespace wxWebAPI.business
             AcpService.Sign(requestData, System.Text.Encoding.UTF8);
 
 
-            string url = SDKConfig.AppRequestUrl;
+            string url = SDKConfig.SingleQueryUrl;
             Dictionary<String, String> rspData = AcpService.Post(contentData, url, System.Text.Encoding.UTF8);
             DemoUtil.GetPrintResult(url, contentData, rspData);
             if (rspData.Count != 0)
@@ -1393,9 +1395,9 @@ namespace wxWebAPI.business
                 {
                     Log.Info("商户端验证返回报文签名成功。");
                     String respCode = rspData["respCode"];
-                    if ("00" == respCode)
+                    if ("00" == respCode && "00" == rspData["origRespCode"])
                     {
-                        //成功
+                        //查询成功，且原交易成功
                         paymentResult = true;
                     }
                     else
@@ -1429,7 +1431,7 @@ namespace wxWebAPI.business
             contentData["version"] = Union.SDKConfig.Version;
             contentData["encoding"] = "UTF-8";
             contentData["signMethod"] = Union.SDKConfig.SignMethod;
-            contentData["txnType"] = "31";
+            contentData["txnType"] = "04";
             contentData["txnSubType"] = "00";
             contentData["bizType"] = "000201";
             contentData["accessType"] = "0";
