@@ -107,12 +107,12 @@ namespace wxWebAPI.business
             {
                 try
                 {
-                    redis.HashSet<string>("UnionPayData", response["reqReserved"].Split('~')[1], "success");
                     bool payResult = wapQuery(response["orderId"], response["merId"], response["txnTime"]);
 
 
                     if (payResult)
                     {
+                        redis.HashSet<string>("UnionPayData", response["reqReserved"].Split('~')[1], "success");
                         var stationType = "APP";
                         var settleAccAmt = int.Parse(response["txnAmt"]); //支付总金额
                         var reqReserved = response["reqReserved"];//自定义参数(消费金额，设备编码)
@@ -140,7 +140,7 @@ namespace wxWebAPI.business
                 }
                 catch (Exception ex)
                 {
-                    LogEvent.WebAPILoger.Error("云闪付回调参数异常！！！");
+                    LogEvent.WebAPILoger.Error("云闪付回调参数异常！！！", ex);
                     return "";
                 }
             }
@@ -1449,9 +1449,10 @@ namespace wxWebAPI.business
             string backUrl = Union.SDKConfig.BackTransUrl;
 
             Dictionary<String, String> resultData = Union.AcpService.Post(contentData, backUrl, System.Text.Encoding.UTF8);
-            if (resultData["respCode"] != "00")
+            string respCode = resultData.Count == 0 ? "" : resultData["respCode"];
+            if (respCode != "00")
             {
-                LogEvent.WebAPILoger.Error($"退款失败，reqReserved={resultData["reqReserved"]},respCode={resultData["respCode"]}");
+                LogEvent.WebAPILoger.Error($"退款失败，orderid={origQryId},respCode={respCode}");
             }
 
             else
