@@ -59,19 +59,21 @@ namespace wxWebAPI.business
             var data = new RedisHelper((int)EnumUserRedisNum.WeiXin);
             try
             {
-                // The phone goes into Redis before the database row is written. If
-                // SaveUserAndPhone fails, it logs and returns false, and that result is ignored
-                // here, so Redis can hold a phone the table lacks.
+                // The phone goes into Redis only after the database row is written, so Redis never
+                // holds a phone the table lacks.
                 var openid = data.HashGetString("Token", userToken);
+                if (!SaveUserAndPhone(openid, phoneNumber, nickname))
+                {
+                    throw new Exception("保存用户手机号失败");
+                }
                 data.HashSet<string>("UserAndPhone", openid, phoneNumber);
-                SaveUserAndPhone(openid, phoneNumber, nickname);
             }
             catch (Exception)
             {
 
-                // Exceptions are logged and swallowed, so the caller gets no signal that binding
-                // failed.
+                // Exceptions are logged and thrown on, so the caller learns that binding failed.
                 WebAPILoger.Error(string.Format("保存手机号信息失败！phoneNumber={0},nickname={1}", phoneNumber, nickname));
+                throw;
             }
         }
 
@@ -152,8 +154,8 @@ namespace wxWebAPI.business
                 WebAPILoger.Error("");
             }
 
-            // The decrypted bytes are read as UTF-8 text.
-            return System.Text.Encoding.UTF8.GetString(decrypted);
+            // The decrypted bytes are read as UTF-8 text; a failed decryption gives null.
+            return decrypted == null ? null : System.Text.Encoding.UTF8.GetString(decrypted);
         }
 
 
@@ -290,9 +292,10 @@ namespace wxWebAPI.business
                 // The first two bytes come from Encoding.Default, which depends on the server's
                 // code page, so the grouping depends on that setting.
                 Byte[] cnByte = System.Text.Encoding.Default.GetBytes(carName.itemname);
-                if (cnByte.Length == 1)
+                if (cnByte[0] < 128)
                 {
-                    // Names that encode to a single byte are left out of every group.
+                    // A name that starts with a Latin letter or a digit goes under that character, upper-cased.
+                    PushToDic(carsCompany, carName.itemname.Substring(0, 1).ToUpper(), carName);
                     continue;
                 }
                 int i1 = (short)(cnByte[0]);
