@@ -659,7 +659,7 @@ namespace WxPayAPI
 
             WXPayData notifyData = notify.GetNotifyData(key);
 
-            if (notifyData.GetValue("return_code").ToString() == "SUCCESS")
+            if (notifyData.GetValue("return_code").ToString() == "SUCCESS" && notifyData.GetValue("result_code").ToString() == "SUCCESS")
             {
                 string appname = string.Empty;
                 string phone = string.Empty;
@@ -2088,7 +2088,7 @@ namespace WxPayAPI
 
             WXPayData notifyData = notify.GetNotifyData("YOUR_SP_API_KEY_2");
 
-            if (notifyData.GetValue("return_code").ToString() == "SUCCESS")
+            if (notifyData.GetValue("return_code").ToString() == "SUCCESS" && notifyData.GetValue("result_code").ToString() == "SUCCESS")
             {
                 string openid = notifyData.GetValue("openid").ToString();
                 string sub_openid = notifyData.GetValue("sub_openid").ToString();
