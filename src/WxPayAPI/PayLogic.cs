@@ -2115,6 +2115,12 @@ namespace WxPayAPI
         public bool CreateCardOrderFuwushang(string sub_mch_id,string openid, int total_fee, string nickName, string cardid, string transaction_id, EnumPaymentType paymentType, string companyID)
         {
             bool result = false;
+            RedisHelper redis = new RedisHelper(15, RedisConnectionString);
+            //同一笔支付（transaction_id）的重复通知不再入账
+            if (redis.HashExists("CardTransaction", transaction_id))
+            {
+                return true;
+            }
 
             using (IDbConnection conn = WechatUtility.CreateDBConnection())
             {
@@ -2125,6 +2131,7 @@ namespace WxPayAPI
                     if(resultUpdate == 1)
                     {
                         result = true;
+                        redis.HashSet<string>("CardTransaction", transaction_id, cardid);
                     }
                 }
                 catch(Exception e)
