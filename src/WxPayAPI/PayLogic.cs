@@ -3112,6 +3112,7 @@ namespace WxPayAPI
                 if (chargeStartResult.SuccStat != 0)
                 {
                     GetLoger(loggerName).Error(string.Format("\r\n 启动失败 ConnectorID={0},orderID={1} ,FailReason={2}", ConnectorID, orderID, chargeStartResult.FailReason));
+                    return false;
                 }
 
                 return true;
