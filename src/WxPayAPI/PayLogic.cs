@@ -1890,7 +1890,7 @@ namespace WxPayAPI
             {
 
 
-                if (phone != null)
+                if (!string.IsNullOrEmpty(phone))
                 {
 
                     using (IDbConnection conn = WechatUtility.CreateDBConnection())
@@ -1962,7 +1962,7 @@ namespace WxPayAPI
 
             string phone = redis.HashGetString("UserAndPhone", openid) == null ? string.Empty : redis.HashGetString("UserAndPhone", openid);
 
-            if (phone != null)
+            if (!string.IsNullOrEmpty(phone))
             {
                 string companyid = station.CompanyID;
                 result = insertIntoDB(companyid, phone, applycard.deviceCode, applycard.name, applycard.carPlate, applycard.cardType);
@@ -2263,7 +2263,7 @@ namespace WxPayAPI
 
             List<string> businessCard = new List<string>();
             List<CardInfo> cardinfo = new List<CardInfo>();
-            if (phone != null)
+            if (!string.IsNullOrEmpty(phone))
             {
                 using (IDbConnection conn = WechatUtility.CreateDBConnection())
                 {
@@ -2572,7 +2572,7 @@ namespace WxPayAPI
                 SELECT count(*) FROM cfg_card_usablephone WHERE usablePhone LIKE '%' + @phone + '%'";
                 }
 
-                using (var result = conn.QueryMultiple(sql, new { phone = phone, openid = openid }))
+                using (var result = conn.QueryMultiple(sql, new { phone = string.IsNullOrEmpty(phone) ? null : phone, openid = openid }))
                 {
                     userbaseinfo.integral = result.Read<int>().FirstOrDefault();
                     userbaseinfo.card = result.Read<int>().FirstOrDefault() + result.Read<int>().FirstOrDefault();
