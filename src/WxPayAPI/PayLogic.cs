@@ -1915,7 +1915,7 @@ namespace WxPayAPI
 
                     foreach (CardInfo card in cardinfo)
                     {
-                        if (card.cardid.Substring(0, 10) != companyid)
+                        if (card.cardid.Substring(0, 9) != companyid)
                         {
 
                             continue;
@@ -1923,7 +1923,7 @@ namespace WxPayAPI
                         string frozenMoney = charge.HashGetString("FrozenMoney", card.cardid);//小程序冻结金额是分 电厅是元所以除以100
                         if (frozenMoney != null)
                         {
-                            card.frozenMoney = double.Parse(frozenMoney) + card.frozenMoney;
+                            card.frozenMoney = double.Parse(frozenMoney) / 100 + card.frozenMoney;
                         }
                     }
 
