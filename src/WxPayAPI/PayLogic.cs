@@ -2009,6 +2009,7 @@ namespace WxPayAPI
                             conn.Execute(sql2, new { cardid = cardid, customerid = customerID, createtime = DateTime.Now.ToString() }, tran);
                             conn.Execute(sql3, new { customerid = customerID, customername = customerName, phone = phone, idnumber = DateTimeToStamp(DateTime.Now), type = companyid }, tran);
                             tran.Commit();
+                            result = true;
                         }
                         catch (Exception ex)
                         {
@@ -2022,7 +2023,6 @@ namespace WxPayAPI
                     }
 
                 }
-                result = true;
             }
             catch (Exception ex)
             {
