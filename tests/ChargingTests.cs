@@ -112,19 +112,24 @@ namespace wxWebAPI.Tests
         public void OtherOperatorsGunIsStartedAndStoppedOnItsPlatform()
         {
             // This platform's operator and the other one, whose platform (the stand-in) holds the gun.
-            string manu = "MA" + Guid.NewGuid().ToString("N").Substring(0, 7), teld = "ZDYL00001";
-            foreach (string id in new[] { teld, manu })
+            string manu = "MA" + Guid.NewGuid().ToString("N").Substring(0, 7), manu2 = "MB" + Guid.NewGuid().ToString("N").Substring(0, 7), teld = "ZDYL00001";
+            foreach (string id in new[] { teld, manu, manu2 })
                 Api.HashSet(12, "ReverseOperator", id, new
                 {
                     OperatorID = id, OperatorSecret = id + "secret", DataSecret = "1234567890abcdef", DataSecretIV = "abcdef1234567890",
                     SigSecret = "sig" + id, NotifyURL = Api.Platform + "operator/" + id + "/notification_stationStatus"
                 });
-            string station = "R" + Guid.NewGuid().ToString("N").Substring(0, 12), code = station + "|01", connector = station + "01";
-            Api.HashSet(12, "ReverseGunMap", code, manu);
-            Api.HashSet(5, "JKStationMap", station, station);
-            Api.HashSet(15, "Station", station, new { StationId = station, StationName = "test", CompanyID = "C1" });
-            Api.HashSet(5, "DeviceByDeviceCode", code, new { deviceid = station, subdevicetype = 501 });
-            Api.PlatformPost("operator/policies", new { ConnectorID = code, PolicyInfos = new[] { new { StartTime = "000000", ElecPrice = 1.0, SevicePrice = 0.5 } } });
+            string Gun(string owner)
+            {
+                string gunStation = "R" + Guid.NewGuid().ToString("N").Substring(0, 12), gun = gunStation + "|01";
+                Api.HashSet(12, "ReverseGunMap", gun, owner);
+                Api.HashSet(5, "JKStationMap", gunStation, gunStation);
+                Api.HashSet(15, "Station", gunStation, new { StationId = gunStation, StationName = "test", CompanyID = "C1" });
+                Api.HashSet(5, "DeviceByDeviceCode", gun, new { deviceid = gunStation, subdevicetype = 501 });
+                Api.PlatformPost("operator/policies", new { ConnectorID = gun, PolicyInfos = new[] { new { StartTime = "000000", ElecPrice = 1.0, SevicePrice = 0.5 } } });
+                return gun;
+            }
+            string code = Gun(manu), station = code.Split('|')[0], connector = station + "01";
             // A cached token the platform no longer takes (4002), under either operator id: it must be renewed and the query sent again.
             foreach (string id in new[] { teld, manu })
                 Api.HashSet(12, "ReverseQueryToken", id, new { OperatorID = teld, Token = "stale", ExpireTime = DateTime.Now.AddHours(1) });
@@ -143,6 +148,14 @@ namespace wxWebAPI.Tests
             Assert.StartsWith(teld, order);
             Assert.Equal(new[] { "old", order }, new[] { sent[0], sent[3] }.Select(r => (string)r["Data"]["StartChargeSeq"]));
             Assert.Empty(Commands(code));
+
+            // Guns of two operators started at the same time: each gun's queries go to its own operator's platform.
+            string[] owners = { manu, manu2 };
+            var guns = Enumerable.Range(0, 8).Select(i => Gun(owners[i % 2])).ToList();
+            guns.AsParallel().WithDegreeOfParallelism(8).ForAll(gun => Start(Api.NewUser(out _), gun));
+            var sentTo = Api.PlatformGet("operator/requests").ToLookup(r => (string)r["Data"]["ConnectorID"] ?? "", r => (string)r["Operator"]);
+            for (int i = 0; i < guns.Count; i++)
+                Assert.Equal(new[] { owners[i % 2], owners[i % 2] }, sentTo[guns[i].Replace("|", "")]);
         }
     }
 }

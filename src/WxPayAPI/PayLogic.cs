@@ -30,6 +30,8 @@ namespace WxPayAPI
 
         private static RedisHelper redis = new RedisHelper(12);
 
+        //每个请求线程各有其制造商运营商，并发的请求不会互相覆盖
+        [ThreadStatic]
         public static OperatorData manuOperator = null;
 
         public static OperatorData teldOperator = redis.HashGet<OperatorData>("ReverseOperator", ConfigurationManager.AppSettings["ZDYLOperatorID"]);
