@@ -1504,7 +1504,7 @@ namespace WxPayAPI
                     }
 
                     DynamicParameters p = new DynamicParameters();
-                    p.Add("@mid", mch_id, null, null, null, null, null); 
+                    p.Add("@mch_id", mch_id, null, null, null, null, null);
                     p.Add("@stationid", stationID, null, null, null, null, null);
                     p.Add("@openid", openid, null, null, null, null, null);
                     p.Add("@nickname", nickname, null, null, null, null, null);
@@ -1957,7 +1957,7 @@ namespace WxPayAPI
             string businessid = wxWebAPI.Common.WechatUtility.GetStationId(applycard.deviceCode);
             LCO_Station station = redis.HashGet<LCO_Station>("Station", businessid);
             string openid = wxWebAPI.Common.WechatUtility.GetOpenIDByUserToken(applycard.userToken);
-            if (string.IsNullOrEmpty(openid) && station == null)
+            if (string.IsNullOrEmpty(openid) || station == null)
             {
                 return result;
             }
@@ -2518,6 +2518,7 @@ namespace WxPayAPI
                     {
                         fs.Write(arry, 0, cout);
                     }
+                    ws.Close();
                     if (fs.Length > 0)
                     {
                         result = true;
