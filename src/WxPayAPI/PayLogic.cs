@@ -30,6 +30,8 @@ namespace WxPayAPI
 
         private static RedisHelper redis = new RedisHelper(12);
 
+        //每个请求线程各有其制造商运营商，并发的请求不会互相覆盖
+        [ThreadStatic]
         public static OperatorData manuOperator = null;
 
         public static OperatorData teldOperator = redis.HashGet<OperatorData>("ReverseOperator", ConfigurationManager.AppSettings["ZDYLOperatorID"]);
@@ -659,7 +661,7 @@ namespace WxPayAPI
 
             WXPayData notifyData = notify.GetNotifyData(key);
 
-            if (notifyData.GetValue("return_code").ToString() == "SUCCESS")
+            if (notifyData.GetValue("return_code").ToString() == "SUCCESS" && notifyData.GetValue("result_code").ToString() == "SUCCESS")
             {
                 string appname = string.Empty;
                 string phone = string.Empty;
@@ -1502,7 +1504,7 @@ namespace WxPayAPI
                     }
 
                     DynamicParameters p = new DynamicParameters();
-                    p.Add("@mid", mch_id, null, null, null, null, null); 
+                    p.Add("@mch_id", mch_id, null, null, null, null, null);
                     p.Add("@stationid", stationID, null, null, null, null, null);
                     p.Add("@openid", openid, null, null, null, null, null);
                     p.Add("@nickname", nickname, null, null, null, null, null);
@@ -1890,7 +1892,7 @@ namespace WxPayAPI
             {
 
 
-                if (phone != null)
+                if (!string.IsNullOrEmpty(phone))
                 {
 
                     using (IDbConnection conn = WechatUtility.CreateDBConnection())
@@ -1915,7 +1917,7 @@ namespace WxPayAPI
 
                     foreach (CardInfo card in cardinfo)
                     {
-                        if (card.cardid.Substring(0, 10) != companyid)
+                        if (card.cardid.Substring(0, 9) != companyid)
                         {
 
                             continue;
@@ -1923,7 +1925,7 @@ namespace WxPayAPI
                         string frozenMoney = charge.HashGetString("FrozenMoney", card.cardid);//小程序冻结金额是分 电厅是元所以除以100
                         if (frozenMoney != null)
                         {
-                            card.frozenMoney = double.Parse(frozenMoney) + card.frozenMoney;
+                            card.frozenMoney = double.Parse(frozenMoney) / 100 + card.frozenMoney;
                         }
                     }
 
@@ -1955,14 +1957,14 @@ namespace WxPayAPI
             string businessid = wxWebAPI.Common.WechatUtility.GetStationId(applycard.deviceCode);
             LCO_Station station = redis.HashGet<LCO_Station>("Station", businessid);
             string openid = wxWebAPI.Common.WechatUtility.GetOpenIDByUserToken(applycard.userToken);
-            if (string.IsNullOrEmpty(openid) && station == null)
+            if (string.IsNullOrEmpty(openid) || station == null)
             {
                 return result;
             }
 
             string phone = redis.HashGetString("UserAndPhone", openid) == null ? string.Empty : redis.HashGetString("UserAndPhone", openid);
 
-            if (phone != null)
+            if (!string.IsNullOrEmpty(phone))
             {
                 string companyid = station.CompanyID;
                 result = insertIntoDB(companyid, phone, applycard.deviceCode, applycard.name, applycard.carPlate, applycard.cardType);
@@ -2009,6 +2011,7 @@ namespace WxPayAPI
                             conn.Execute(sql2, new { cardid = cardid, customerid = customerID, createtime = DateTime.Now.ToString() }, tran);
                             conn.Execute(sql3, new { customerid = customerID, customername = customerName, phone = phone, idnumber = DateTimeToStamp(DateTime.Now), type = companyid }, tran);
                             tran.Commit();
+                            result = true;
                         }
                         catch (Exception ex)
                         {
@@ -2022,7 +2025,6 @@ namespace WxPayAPI
                     }
 
                 }
-                result = true;
             }
             catch (Exception ex)
             {
@@ -2088,7 +2090,7 @@ namespace WxPayAPI
 
             WXPayData notifyData = notify.GetNotifyData("YOUR_SP_API_KEY_2");
 
-            if (notifyData.GetValue("return_code").ToString() == "SUCCESS")
+            if (notifyData.GetValue("return_code").ToString() == "SUCCESS" && notifyData.GetValue("result_code").ToString() == "SUCCESS")
             {
                 string openid = notifyData.GetValue("openid").ToString();
                 string sub_openid = notifyData.GetValue("sub_openid").ToString();
@@ -2115,6 +2117,12 @@ namespace WxPayAPI
         public bool CreateCardOrderFuwushang(string sub_mch_id,string openid, int total_fee, string nickName, string cardid, string transaction_id, EnumPaymentType paymentType, string companyID)
         {
             bool result = false;
+            RedisHelper redis = new RedisHelper(15, RedisConnectionString);
+            //同一笔支付（transaction_id）的重复通知不再入账
+            if (redis.HashExists("CardTransaction", transaction_id))
+            {
+                return true;
+            }
 
             using (IDbConnection conn = WechatUtility.CreateDBConnection())
             {
@@ -2125,6 +2133,7 @@ namespace WxPayAPI
                     if(resultUpdate == 1)
                     {
                         result = true;
+                        redis.HashSet<string>("CardTransaction", transaction_id, cardid);
                     }
                 }
                 catch(Exception e)
@@ -2256,7 +2265,7 @@ namespace WxPayAPI
 
             List<string> businessCard = new List<string>();
             List<CardInfo> cardinfo = new List<CardInfo>();
-            if (phone != null)
+            if (!string.IsNullOrEmpty(phone))
             {
                 using (IDbConnection conn = WechatUtility.CreateDBConnection())
                 {
@@ -2509,6 +2518,7 @@ namespace WxPayAPI
                     {
                         fs.Write(arry, 0, cout);
                     }
+                    ws.Close();
                     if (fs.Length > 0)
                     {
                         result = true;
@@ -2565,7 +2575,7 @@ namespace WxPayAPI
                 SELECT count(*) FROM cfg_card_usablephone WHERE usablePhone LIKE '%' + @phone + '%'";
                 }
 
-                using (var result = conn.QueryMultiple(sql, new { phone = phone, openid = openid }))
+                using (var result = conn.QueryMultiple(sql, new { phone = string.IsNullOrEmpty(phone) ? null : phone, openid = openid }))
                 {
                     userbaseinfo.integral = result.Read<int>().FirstOrDefault();
                     userbaseinfo.card = result.Read<int>().FirstOrDefault() + result.Read<int>().FirstOrDefault();
@@ -3105,6 +3115,7 @@ namespace WxPayAPI
                 if (chargeStartResult.SuccStat != 0)
                 {
                     GetLoger(loggerName).Error(string.Format("\r\n 启动失败 ConnectorID={0},orderID={1} ,FailReason={2}", ConnectorID, orderID, chargeStartResult.FailReason));
+                    return false;
                 }
 
                 return true;
