@@ -2618,11 +2618,13 @@ namespace WxPayAPI
                 if (maunOperatorID == null) return false;
 
 
-                if (!GetOperatorData(maunOperatorID, out manuOperator, out teldOperator))
+                if (!GetOperatorData(maunOperatorID, out manuOperator, out OperatorData teldOperatorData))
                 {
                     GetLoger("EquipAuth").Info("\n\r 运营商账户不正确！");
                     return false;
                 }
+                //平台运营商各线程相同，读完后才写入，并发的请求不会读到null
+                teldOperator = teldOperatorData;
                 return_equip_auth equipAuthResult = GetEquipAuth(connectorID);
                 if (equipAuthResult == null) return false;
                 else
