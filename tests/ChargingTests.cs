@@ -156,6 +156,12 @@ namespace wxWebAPI.Tests
             var sentTo = Api.PlatformGet("operator/requests").ToLookup(r => (string)r["Data"]["ConnectorID"] ?? "", r => (string)r["Operator"]);
             for (int i = 0; i < guns.Count; i++)
                 Assert.Equal(new[] { owners[i % 2], owners[i % 2] }, sentTo[guns[i].Replace("|", "")]);
+
+            // A gun that this program has as free, but that the platform has charging: the platform refuses the start,
+            // and the order is not saved as charging.
+            Api.HashSet(15, "DeviceInfo", guns[0], new { DeviceCode = guns[0], Openid = user, OrderID = "old", OrderState = 2, StartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+            Start(Api.NewUser(out _), guns[0]);
+            Assert.Equal("old", (string)JObject.Parse(Api.Redis(15).HashGet("DeviceInfo", guns[0]))["OrderID"]);
         }
     }
 }

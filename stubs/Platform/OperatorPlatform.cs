@@ -30,6 +30,8 @@ static class OperatorPlatform
     // token -> (OperatorID it was issued to, expiry)
     static readonly Dictionary<string, (string OperatorID, DateTime Expire)> Tokens = new Dictionary<string, (string, DateTime)>();
     static readonly Dictionary<string, JsonNode> Policies = new Dictionary<string, JsonNode>();
+    // connectors charging: from a start they took until their stop
+    static readonly HashSet<string> Charging = new HashSet<string>();
     static readonly JsonArray Requests = new JsonArray();
 
     public static void Map(WebApplication app)
@@ -113,9 +115,15 @@ static class OperatorPlatform
                     });
 
                 case "query_start_charge":
-                    return Reply(platform, 0, "", new JsonObject { ["StartChargeSeq"] = (string)query["StartChargeSeq"], ["StartChargeSeqStat"] = 1, ["ConnectorID"] = connectorID, ["SuccStat"] = 0, ["FailReason"] = 0 });
+                    // A connector that is charging refuses another start (FailReason 3: in use).
+                    bool started;
+                    lock (Charging)
+                        started = Charging.Add(connectorID);
+                    return Reply(platform, 0, "", new JsonObject { ["StartChargeSeq"] = (string)query["StartChargeSeq"], ["StartChargeSeqStat"] = started ? 1 : 5, ["ConnectorID"] = connectorID, ["SuccStat"] = started ? 0 : 1, ["FailReason"] = started ? 0 : 3 });
 
                 case "query_stop_charge":
+                    lock (Charging)
+                        Charging.Remove(connectorID);
                     return Reply(platform, 0, "", new JsonObject { ["StartChargeSeq"] = (string)query["StartChargeSeq"], ["StartChargeSeqStat"] = 3, ["SuccStat"] = 0, ["FailReason"] = 0 });
 
                 default:
