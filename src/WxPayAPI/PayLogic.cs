@@ -2618,13 +2618,11 @@ namespace WxPayAPI
                 if (maunOperatorID == null) return false;
 
 
-                if (!GetOperatorData(maunOperatorID, out manuOperator, out OperatorData teldOperatorData))
+                if (!GetOperatorData(maunOperatorID, out manuOperator, out teldOperator))
                 {
                     GetLoger("EquipAuth").Info("\n\r 运营商账户不正确！");
                     return false;
                 }
-                //平台运营商各线程相同，读完后才写入，并发的请求不会读到null
-                teldOperator = teldOperatorData;
                 return_equip_auth equipAuthResult = GetEquipAuth(connectorID);
                 if (equipAuthResult == null) return false;
                 else
@@ -2665,7 +2663,7 @@ namespace WxPayAPI
                 RedisHelper redis12 = new RedisHelper(12);
 
                 manuOperatorData = null;
-                teldOperatorData = null;
+                //teldOperatorData 传入的是各线程共用的静态字段，只写入读到的值，并发的请求不会读到null
                 manuOperatorData = redis12.HashGet<OperatorData>("ReverseOperator", maunOperatorID);
                 teldOperatorData = redis12.HashGet<OperatorData>("ReverseOperator", teldOperatorID);
 
