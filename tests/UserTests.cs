@@ -94,6 +94,11 @@ namespace wxWebAPI.Tests
             var balance = Api.Get("User/GetAPPUserBalance?userToken=" + bare);
             Assert.Equal(1, (int)balance["code"]);
             Assert.Equal(0, (int)balance["data"]);
+
+            // An expired token (no Token entry) is no user either, and not a system error.
+            var expired = Api.Get("User/GetAPPUserBalance?userToken=" + Guid.NewGuid().ToString("N"));
+            Assert.Equal(1, (int)expired["code"]);
+            Assert.Equal(0, (int)expired["data"]);
         }
 
         [Fact]

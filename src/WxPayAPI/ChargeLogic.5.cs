@@ -31,9 +31,9 @@ namespace WxPayAPI
             }
             var redisHelper = new RedisHelper(15, RedisConnectionString);
             string loginId = GetOpenIDByUserToken(userToken);
-            var user = redisHelper.HashGet<APP_User>("APPUser", loginId);
             if (string.IsNullOrEmpty(loginId))
                 return null;
+            var user = redisHelper.HashGet<APP_User>("APPUser", loginId);
 
             try
             {
