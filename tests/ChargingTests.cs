@@ -152,6 +152,8 @@ namespace wxWebAPI.Tests
             // Guns of two operators started at the same time: each gun's queries go to its own operator's platform.
             string[] owners = { manu, manu2 };
             var guns = Enumerable.Range(0, 8).Select(i => Gun(owners[i % 2])).ToList();
+            // The 8 blocked starts must leave pool threads for the Redis client's and HttpClient's own work, here and in the tests beside this one.
+            ThreadPool.SetMinThreads(32, 32);
             guns.AsParallel().WithDegreeOfParallelism(8).ForAll(gun => Start(Api.NewUser(out _), gun));
             var sentTo = Api.PlatformGet("operator/requests").ToLookup(r => (string)r["Data"]["ConnectorID"] ?? "", r => (string)r["Operator"]);
             for (int i = 0; i < guns.Count; i++)
