@@ -8,7 +8,9 @@ ROOT="$(cd "$(dirname "$0")" && pwd)"
 STATE=/tmp/wxwebapi
 APP_PORT=8080
 # The code expects a Chinese Windows server: GB2312 as Encoding.Default, and its date format.
-HOSTENV="LANG=zh_CN.GB2312 LC_ALL=zh_CN.GB2312 MONO_IOMAP=all"
+# Mono's thread pool starts at one thread per CPU; requests that block on Redis would starve the Redis
+# client's own writes of threads, so the host gets 16 per CPU from the start.
+HOSTENV="LANG=zh_CN.GB2312 LC_ALL=zh_CN.GB2312 MONO_IOMAP=all MONO_THREADS_PER_CPU=16"
 
 build() {
   export DOTNET_CLI_UI_LANGUAGE=en
