@@ -51,7 +51,7 @@ namespace wxWebAPI.Common
             return conn;
         }
 
-        public static Query FromJSON<Query>(string input)
+        public static T FromJSON<T>(string input)
         {
             try
             {
@@ -59,11 +59,11 @@ namespace wxWebAPI.Common
                
                 // Any parse failure yields the type default (null for reference types) rather than
                 // an exception.
-                return JsonConvert.DeserializeObject<Query>(input);
+                return JsonConvert.DeserializeObject<T>(input);
             }
             catch (Exception)
             {
-                return default(Query);
+                return default(T);
             }
         }
 
