@@ -55,8 +55,6 @@ namespace wxWebAPI.Common
         {
             try
             {
-                string s=JsonConvert.SerializeObject(input);
-               
                 // Any parse failure yields the type default (null for reference types) rather than
                 // an exception.
                 return JsonConvert.DeserializeObject<T>(input);
