@@ -328,13 +328,12 @@ namespace wxWebAPI.Common
 
         public static string ShenSiFilter(string deviceCode)
         {
-            // This reads database 1 despite the variable name.
-            RedisHelper redisHelper12 = new RedisHelper(1);
+            RedisHelper redisHelper1 = new RedisHelper(1);
 
             if (!string.IsNullOrEmpty(deviceCode) && deviceCode.StartsWith("WLwdss"))
             {
                 deviceCode = deviceCode.Replace("|", "");
-                string newDevice = redisHelper12.HashGetString("MapDeviceStation", deviceCode);
+                string newDevice = redisHelper1.HashGetString("MapDeviceStation", deviceCode);
                 if (!string.IsNullOrEmpty(newDevice))
                 {
                     deviceCode = newDevice;
