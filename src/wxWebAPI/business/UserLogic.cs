@@ -298,8 +298,8 @@ namespace wxWebAPI.business
                     PushToDic(carsCompany, carName.itemname.Substring(0, 1).ToUpper(), carName);
                     continue;
                 }
-                int i1 = (short)(cnByte[0]);
-                int i2 = (short)(cnByte[1]);
+                int i1 = cnByte[0];
+                int i2 = cnByte[1];
                 // The first byte is the high part and the second the low part of one number, e.g.
                 // bytes 176 and 161 give 176*256+161 = 45217.
                 getValue = i1 * 256 + i2;
