@@ -86,7 +86,7 @@ namespace wxWebAPI.business
         /// <returns></returns>
         public bool SaveUserAndPhone(string openid, string phone, string nickname)
         {
-            var flag = false;
+            var saved = false;
             try
             {
                 using (var conn = WechatUtility.CreateDBConnection())
@@ -99,7 +99,7 @@ namespace wxWebAPI.business
                                     ELSE
                                          UPDATE lco_wxcustomer SET phone = @phone WHERE openid = @openid";
                     conn.Execute(sql, new { openid, nickname, phone });
-                    flag = true;
+                    saved = true;
                 }
             }
             catch (Exception ex)
@@ -108,7 +108,7 @@ namespace wxWebAPI.business
             }
             // True only when the statement ran without throwing. It does not say whether a row was
             // inserted or updated.
-            return flag;
+            return saved;
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace wxWebAPI.business
         public bool bindCar(string carCompany, string carType, string userToken, string carPlate, int endurance, string productionDate)
         {
             RedisHelper data = new RedisHelper((int)EnumUserRedisNum.WeiXin);
-            bool falg = false;
+            bool bound = false;
             // Unlike the other methods, this one throws when the token has no openid. Database
             // exceptions are not caught either, so they reach the caller.
             var openid = WechatUtility.GetOpenIDByUserToken(userToken);
@@ -264,11 +264,11 @@ namespace wxWebAPI.business
                 // other count returns false.
                 if (rows == 1)
                 {
-                    falg = true;
+                    bound = true;
                 }
 
             }
-            return falg;
+            return bound;
         }
 
 
@@ -298,11 +298,11 @@ namespace wxWebAPI.business
                     PushToDic(carsCompany, carName.itemname.Substring(0, 1).ToUpper(), carName);
                     continue;
                 }
-                int i1 = cnByte[0];
-                int i2 = cnByte[1];
+                int highByte = cnByte[0];
+                int lowByte = cnByte[1];
                 // The first byte is the high part and the second the low part of one number, e.g.
                 // bytes 176 and 161 give 176*256+161 = 45217.
-                getValue = i1 * 256 + i2;
+                getValue = highByte * 256 + lowByte;
 
                 // The ranges are contiguous and tested in order. Letters I, U and V have no range,
                 // and a name whose value falls outside every range is dropped without logging.
@@ -407,19 +407,19 @@ namespace wxWebAPI.business
         /// 存入汽车字典
         /// </summary>
         /// <param name="carsCompany"></param>
-        /// <param name="T"></param>
+        /// <param name="letter"></param>
         /// <param name="carsName"></param>
-        public static void PushToDic(SortedDictionary<string, List<CarsInfo>> carsCompany, string T, CarsInfo carsName)
+        public static void PushToDic(SortedDictionary<string, List<CarsInfo>> carsCompany, string letter, CarsInfo carsName)
         {
-            if (carsCompany.ContainsKey(T))
+            if (carsCompany.ContainsKey(letter))
             {
-                carsCompany[T].Add(carsName);
+                carsCompany[letter].Add(carsName);
             }
             else
             {
                 List<CarsInfo> newcarsCompany = new List<CarsInfo>();
                 newcarsCompany.Add(carsName);
-                carsCompany.Add(T, newcarsCompany);
+                carsCompany.Add(letter, newcarsCompany);
             }
         }
         /// <summary>
