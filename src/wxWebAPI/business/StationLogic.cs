@@ -61,7 +61,7 @@ namespace wxWebAPI.business
             {
                 return null;
             }
-            List<string> MApp = new RedisHelper((int)EnumUserRedisNum.WeiXin).HashGet<List<string>>("StationOfApp", "xiaoma");
+            List<string> xiaomaStations = new RedisHelper((int)EnumUserRedisNum.WeiXin).HashGet<List<string>>("StationOfApp", "xiaoma");
             ChargeLogic charge = new ChargeLogic();
             StationLogic stationLogic = new StationLogic();
             List<MonitorData> result = new List<MonitorData>();
@@ -74,7 +74,7 @@ namespace wxWebAPI.business
                     pileName = pile.JKName,
                     JKID = pile.JKID,
                     JKKeyCode = device == null ? null : device.deviceid,
-                    app = MApp != null && MApp.Contains(stationId) ? EnumAppName.小马 : EnumAppName.领充,
+                    app = xiaomaStations != null && xiaomaStations.Contains(stationId) ? EnumAppName.小马 : EnumAppName.领充,
                     gunRows = charge.GunOfDevice(pile.JKID).OrderBy(p => p).Select(p => stationLogic.GetDeviceDetailsInfo(p, usertoken)).ToList()
                 });
             }
