@@ -29,13 +29,13 @@ namespace wxWebAPI.Controllers
             try
             {
                 ChargeLogic chargeLogic = new ChargeLogic();
-                string str = chargeLogic.WFTMINAPay(param);
+                string payInfo = chargeLogic.WFTMINAPay(param);
                 // A null or empty result from ChargeLogic is reported as code 0 with a null "data"
                 // field, not as an error.
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(payInfo))
                 {
                     jsonResult.Add("code", 1);
-                    jsonResult.Add("data", str);
+                    jsonResult.Add("data", payInfo);
                 }
                 else
                 {
