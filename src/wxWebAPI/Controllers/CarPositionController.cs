@@ -16,8 +16,8 @@ namespace wxWebAPI.Controllers
             JObject result;
             try
             {
-                var vlogic = new business.CarPosition();
-                result = vlogic.GetRealPosition(iemi);
+                var carPosition = new business.CarPosition();
+                result = carPosition.GetRealPosition(iemi);
 
             }
             catch(Exception Ex)
@@ -39,8 +39,8 @@ namespace wxWebAPI.Controllers
             JObject result;
             try
             {
-                var vlogic = new business.CarPosition();
-                result = vlogic.GetHistoryPosition(iemi, startTime);
+                var carPosition = new business.CarPosition();
+                result = carPosition.GetHistoryPosition(iemi, startTime);
             }
             catch (Exception Ex)
             {
