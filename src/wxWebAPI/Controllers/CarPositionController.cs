@@ -12,7 +12,6 @@ namespace wxWebAPI.Controllers
         [HttpGet(), HttpOptions()]
         public JObject GetRealPosition(string iemi)
         {
-            #region 重构整理
             JObject result;
             try
             {
@@ -27,15 +26,12 @@ namespace wxWebAPI.Controllers
             }
 
             return result;
-
-            #endregion
         }
 
         [HttpGet(), HttpOptions()]
         public JObject GetHistoryPosition(string iemi, DateTime startTime)
         {
 
-            #region 重构整理
             JObject result;
             try
             {
@@ -49,7 +45,6 @@ namespace wxWebAPI.Controllers
             }
             
             return result;
-            #endregion
         }
     }
 }
