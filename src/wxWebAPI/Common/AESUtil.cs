@@ -58,14 +58,14 @@ namespace wxWebAPI.Common
         {
             SymmetricAlgorithm aes = Rijndael.Create();
             if (string.IsNullOrEmpty(str)) return null;
-            Byte[] toEncryptArray = Convert.FromBase64String(str);
+            Byte[] toDecryptArray = Convert.FromBase64String(str);
             aes.Key = Encoding.UTF8.GetBytes(key);
             aes.IV = Encoding.UTF8.GetBytes(iv);
             // Ciphertext length is an upper bound for plaintext because padding only adds bytes.
-            byte[] resultArray = new byte[toEncryptArray.Length];
+            byte[] resultArray = new byte[toDecryptArray.Length];
             int readCount = 0, read;
 
-            using (var ms = new MemoryStream(toEncryptArray))
+            using (var ms = new MemoryStream(toDecryptArray))
             {
                 using (var cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Read))
                 {
