@@ -54,7 +54,7 @@ namespace wxWebAPI.Common
             byte[] ipad = new byte[length];
             byte[] opad = new byte[length];
 
-            for (int i = 0; i < 64; i++)
+            for (int i = 0; i < length; i++)
             {
                 ipad[i] = 0x36;
                 opad[i] = 0x5C;
@@ -73,7 +73,7 @@ namespace wxWebAPI.Common
             }
             // Shorter keys are zero-padded to 64 bytes; the new array is already zeroed, so this
             // loop only restates that.
-            if (actualKey.Length < 64)
+            if (actualKey.Length < length)
             {
                 for (int i = actualKey.Length; i < keyArr.Length; i++)
                     keyArr[i] = 0x00;
