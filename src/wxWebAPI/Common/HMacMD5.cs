@@ -108,10 +108,10 @@ namespace wxWebAPI.Common
             return md5(secondAppendResult);
         }
 
-        private static byte[] md5(byte[] key)
+        private static byte[] md5(byte[] input)
         {
             MD5 md5 = MD5.Create();
-            byte[] result = md5.ComputeHash(key);
+            byte[] result = md5.ComputeHash(input);
             return result;
         }
     }
