@@ -53,9 +53,7 @@ namespace wxWebAPI.Models.UMS
             var fields = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(this));
             string text = string.Join("&", fields.Where(f => f.Key != "sign" && !string.IsNullOrEmpty(f.Value)).OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => f.Key + "=" + f.Value));
             byte[] hash = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text + key));
-            bool flag = sign == BitConverter.ToString(hash).Replace("-", "");
-
-            return flag;
+            return sign == BitConverter.ToString(hash).Replace("-", "");
         }
     }
 
