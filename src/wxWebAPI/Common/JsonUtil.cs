@@ -121,7 +121,7 @@ namespace wxWebAPI.Common
             foreach (KeyValuePair<string, object> param in sortedParams)
             {
                 // The sign field itself is never part of the signed text.
-                if (param.Key.ToString() == "sign")
+                if (param.Key == "sign")
                 {
                     continue;
                 }

@@ -96,7 +96,7 @@ namespace wxWebAPI.business
                 timestamp,
                 sign
             };
-            HttpContent content = new StringContent(JsonConvert.SerializeObject(data).ToString());
+            HttpContent content = new StringContent(JsonConvert.SerializeObject(data));
             content.Headers.ContentType=new MediaTypeHeaderValue("application/json");
 
             HttpResponseMessage response = new HttpResponseMessage();
