@@ -168,7 +168,6 @@ namespace wxWebAPI.business
         public SortedDictionary<string, List<CarsInfo>> GetTotalCarsCompany()
         {
             var jcarsCompany = new List<CarsInfo>();
-            var jSpellCodes = new List<string>();
             var sortCarcompany = new SortedDictionary<string, List<CarsInfo>>();
             try
             {
