@@ -15,7 +15,7 @@ namespace WxPayAPI
     {
         [HttpGet]
         [HttpOptions]
-        public JObject GetRechargeRecord(string id, DateTime? start = null, DateTime? end = null, int recordMin = 0, int recordMax = 2147483647)
+        public JObject GetRechargeRecord(string id, DateTime? start = null, DateTime? end = null, int recordMin = 0, int recordMax = int.MaxValue)
         {
             JObject result = new JObject();
             try
@@ -39,7 +39,7 @@ namespace WxPayAPI
 
         [HttpGet]
         [HttpOptions]
-        public JObject GetCardRechargeRecord(string id, DateTime? start = null, DateTime? end = null, int recordMin = 0, int recordMax = 2147483647, string orderby = "recordtime", bool desc = true)
+        public JObject GetCardRechargeRecord(string id, DateTime? start = null, DateTime? end = null, int recordMin = 0, int recordMax = int.MaxValue, string orderby = "recordtime", bool desc = true)
         {
             JObject result = new JObject();
             try
