@@ -350,9 +350,9 @@ namespace WxPayAPI
             {
                 ChargeLogic charge = new ChargeLogic();
 
-                List<string> vehicleCodeList = charge.NewGetChargingDevice(userToken);
+                List<string> deviceCodeList = charge.NewGetChargingDevice(userToken);
                 
-                if (vehicleCodeList != null)
+                if (deviceCodeList != null)
                 {
                     message.Add("code", 1);
                 }
@@ -360,7 +360,7 @@ namespace WxPayAPI
                 {
                     message.Add("code", 0);
                 }
-                message.Add("data",JToken.FromObject(vehicleCodeList));
+                message.Add("data",JToken.FromObject(deviceCodeList));
             }
             catch (Exception e)
             {
@@ -834,10 +834,10 @@ namespace WxPayAPI
                     string imageUrl = "/CarsImages" + "/" + fileName;
                     using (var conn = WechatUtility.CreateDBConnection())
                     {
-                        string insertsql =
+                        string updateSql =
               string.Format("UPDATE ev_brand SET brandpicture  ='{0}'" +
                "WHERE brand = '{1}'", fileName, Path.GetFileNameWithoutExtension(fileName));
-                        conn.Execute(insertsql);
+                        conn.Execute(updateSql);
                     }
                     message["code"] = 1;
                     message["description"] = "上传成功!";
