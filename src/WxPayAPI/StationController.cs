@@ -458,9 +458,8 @@ namespace WxPayAPI
         /// <returns></returns>
         private double CalculateAverage(List<string> ratings)
         {
-            var name = ratings.Select(x => double.Parse(x));
-            var returnValue = Math.Round(name.Sum() / name.Count(), 1);
-            return returnValue;
+            var ratingValues = ratings.Select(x => double.Parse(x));
+            return Math.Round(ratingValues.Sum() / ratingValues.Count(), 1);
         }
 
         /// <summary>
