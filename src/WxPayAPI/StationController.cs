@@ -475,9 +475,9 @@ namespace WxPayAPI
             try
             {
                 string OtherOpenID = "";
-                RedisHelper deviceInfo = new RedisHelper(15);
+                RedisHelper redis = new RedisHelper(15);
                 RedisHelper UserInfo = new RedisHelper(5);
-                WXDeviceInfo wXDeviceInfo = deviceInfo.HashGet<WXDeviceInfo>("DeviceInfo", deviceCode);
+                WXDeviceInfo wXDeviceInfo = redis.HashGet<WXDeviceInfo>("DeviceInfo", deviceCode);
                 if (wXDeviceInfo != null)
                 {
                     OtherOpenID = wXDeviceInfo.Openid;
@@ -492,7 +492,7 @@ namespace WxPayAPI
                 string phone = string.Empty;
                 if (!string.IsNullOrEmpty(OpenID))
                 {
-                    phone = deviceInfo.HashGetString("UserAndPhone", OpenID);
+                    phone = redis.HashGetString("UserAndPhone", OpenID);
                     if (OpenID.Length == 11)
                     {
                         phone = OpenID;
