@@ -596,7 +596,7 @@ namespace WxPayAPI
             JObject jResult = new JObject();
 
             //验证授权
-            RedisHelper redisHelper = new RedisHelper(15);
+            RedisHelper redisHelper = new RedisHelper((int)EnumUserRedisNum.WeiXin);
 
             string key = appID + "_" + companyID;
             int[] appFunctions = redisHelper.HashGet<int[]>("APP", key);

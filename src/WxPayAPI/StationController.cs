@@ -475,8 +475,8 @@ namespace WxPayAPI
             try
             {
                 string OtherOpenID = "";
-                RedisHelper redis = new RedisHelper(15);
-                RedisHelper UserInfo = new RedisHelper(5);
+                RedisHelper redis = new RedisHelper((int)EnumUserRedisNum.WeiXin);
+                RedisHelper UserInfo = new RedisHelper((int)EnumUserRedisNum.Struct);
                 WXDeviceInfo wXDeviceInfo = redis.HashGet<WXDeviceInfo>("DeviceInfo", deviceCode);
                 if (wXDeviceInfo != null)
                 {
@@ -589,7 +589,7 @@ namespace WxPayAPI
         public bool CheckVIN(string deviceCode,string userToken)
         {
             bool VIN = false;
-            RedisHelper redisHelper = new RedisHelper(15);
+            RedisHelper redisHelper = new RedisHelper((int)EnumUserRedisNum.WeiXin);
             string stationId = WechatUtility.GetStationId(deviceCode);
             List<string> phonelist = redisHelper.HashGet<List<string>>("VINInfo", stationId);
             string openId = WechatUtility.GetOpenIDByUserToken(userToken);
