@@ -647,12 +647,12 @@ namespace WxPayAPI
 
         public List<int> GetTotalFee()
         {
-            List<int> ls = new List<int>();
-            ls.Add(50);
-            ls.Add(100);
-            ls.Add(150);
-            ls.Add(200);
-            return ls;
+            List<int> totalFees = new List<int>();
+            totalFees.Add(50);
+            totalFees.Add(100);
+            totalFees.Add(150);
+            totalFees.Add(200);
+            return totalFees;
         }
        
         public string WXMINAPayNotifyFuwushang(string key)
@@ -933,9 +933,9 @@ namespace WxPayAPI
                 List<ChargeStrategy> chargeStrategies = GetBusinessPolicy(deviceCode);
                 if (chargeStrategies != null)
                 {
-                    List<StrategyInfo> StrategyInfo_1s = chargeStrategies.SelectMany(p => p.Strategy).ToList();
+                    List<StrategyInfo> strategies = chargeStrategies.SelectMany(p => p.Strategy).ToList();
 
-                    newDeviceInfo.ChargeStrategy = StrategyInfo_1s;
+                    newDeviceInfo.ChargeStrategy = strategies;
                 }
                 else
                 {
@@ -946,8 +946,8 @@ namespace WxPayAPI
             else
             {
                 string userid = string.Format("{0}|{1}", openid, station.StationId);
-                List<StrategyInfo> StrategyInfo_2s = GetChargeStrategy(station==null?"":station.StationId, now);
-                newDeviceInfo.ChargeStrategy = StrategyInfo_2s;
+                List<StrategyInfo> strategies = GetChargeStrategy(station==null?"":station.StationId, now);
+                newDeviceInfo.ChargeStrategy = strategies;
                 newDeviceInfo.ServiceFeeList = GetNewServiceFee(station.StationId);
                 newDeviceInfo.ElectricityFeeList = GetNewElectricityFee(station.StationId, now);
             }
@@ -1058,9 +1058,9 @@ namespace WxPayAPI
 
             if (todayStrategy == null)
             {
-                string p = priceStrategies == null ? "null" : JsonConvert.SerializeObject(priceStrategies);
+                string strategiesJson = priceStrategies == null ? "null" : JsonConvert.SerializeObject(priceStrategies);
 
-                CMUServerLoger.Error(String.Format("stationID={0}，没有获取到有效的电费策略，策略={1}。", stationID, p));
+                CMUServerLoger.Error(String.Format("stationID={0}，没有获取到有效的电费策略，策略={1}。", stationID, strategiesJson));
                 chargeStrategy = new List<Price>(); // 返回空列表，避免后续遍历报错
             }
             else
@@ -1090,9 +1090,9 @@ namespace WxPayAPI
 
             if (todayStrategy == null)
             {
-                string p = priceStrategies == null ? "null" : JsonConvert.SerializeObject(priceStrategies);
+                string strategiesJson = priceStrategies == null ? "null" : JsonConvert.SerializeObject(priceStrategies);
 
-                CMUServerLoger.Error(String.Format("stationID={0}，没有获取到有效的服务费策略，策略={1}。", stationID, p));
+                CMUServerLoger.Error(String.Format("stationID={0}，没有获取到有效的服务费策略，策略={1}。", stationID, strategiesJson));
                 serviceFeeList = new List<Price>();
             }
             else
@@ -2345,7 +2345,7 @@ namespace WxPayAPI
                 MINID = Int32.MaxValue;
             }
 
-            IEnumerable<Order> tt = new List<Order>();
+            IEnumerable<Order> orders = new List<Order>();
 
             using (IDbConnection conn = WechatUtility.CreateDBConnection())
             {
@@ -2354,9 +2354,9 @@ namespace WxPayAPI
                         FROM histroy_order_cost A
                         WHERE A.cardid = @cardid and A.id<@minid ORDER BY endtime DESC  ";
 
-                tt = conn.Query<Order>(sqlOrde, new { cardid = cardid, minid = MINID });
+                orders = conn.Query<Order>(sqlOrde, new { cardid = cardid, minid = MINID });
             }
-            return tt;
+            return orders;
         }
 
         /// <summary>
@@ -2457,7 +2457,7 @@ namespace WxPayAPI
             return result;
         }
 
-        private bool DBToRedis(int num)
+        private bool DBToRedis(int stampType)
         {
             bool result = false;
             try
@@ -2465,7 +2465,7 @@ namespace WxPayAPI
                 using (IDbConnection conn = WechatUtility.CreateDBConnection())
                 {
                     string sqlUpdate = "UPDATE cfg_timestamp SET updatetime = @updatetime  WHERE stamptype =@num ";
-                    int resultUpdate = conn.Execute(sqlUpdate, new { updatetime = DateTime.Now, num = num });
+                    int resultUpdate = conn.Execute(sqlUpdate, new { updatetime = DateTime.Now, num = stampType });
                     if (resultUpdate == 1)
                     {
                         result = true;
@@ -2502,23 +2502,23 @@ namespace WxPayAPI
                     return true;
                 }
 
-                string FT = string.Format("{0}{1}", mRemotePath, FileName);
+                string remoteFile = string.Format("{0}{1}", mRemotePath, FileName);
 
                 bool isExist = File.Exists(string.Format("{0}{1}", mRemotePath, FileName));
                 using (FileStream fs = new FileStream(mLocalFile + "/" + FileName,
                             FileMode.Create))
                 {
-                    WebRequest r = WebRequest.Create(mRemotePath+ FileName);
+                    WebRequest request = WebRequest.Create(mRemotePath+ FileName);
 
-                    WebResponse ws = r.GetResponse();
-                    Stream strm = ws.GetResponseStream();
-                    byte[] arry = new byte[10000];
-                    int cout = -1;
-                    while ((cout = strm.Read(arry, 0, arry.Length)) > 0)
+                    WebResponse response = request.GetResponse();
+                    Stream stream = response.GetResponseStream();
+                    byte[] buffer = new byte[10000];
+                    int count = -1;
+                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        fs.Write(arry, 0, cout);
+                        fs.Write(buffer, 0, count);
                     }
-                    ws.Close();
+                    response.Close();
                     if (fs.Length > 0)
                     {
                         result = true;
@@ -2695,7 +2695,7 @@ namespace WxPayAPI
 
             if (maunOperatorID != null)
             {
-                return_equip_auth cc = new return_equip_auth();
+                return_equip_auth equipAuth = new return_equip_auth();
 
                 OperatorData manuOperator = redis12.HashGet<OperatorData>("ReverseOperator", maunOperatorID);
                 var apiRes = PostQuery(JsonConvert.SerializeObject(equipAuthData), "query_equip_auth", teldOperator, manuOperator, "EquipAuth");
@@ -2705,9 +2705,9 @@ namespace WxPayAPI
 
                     return null;
                 }
-                cc = JsonConvert.DeserializeObject<return_equip_auth>(apiRes);
+                equipAuth = JsonConvert.DeserializeObject<return_equip_auth>(apiRes);
 
-                return cc;
+                return equipAuth;
 
             }
             else return null;
@@ -2840,10 +2840,10 @@ namespace WxPayAPI
             try
             {
 
-                JObject o = new JObject();
-                o.Add("OperatorID", teldOperator.OperatorID);
-                o.Add("OperatorSecret", teldOperator.OperatorSecret);
-                string Data = JsonConvert.SerializeObject(o);
+                JObject tokenData = new JObject();
+                tokenData.Add("OperatorID", teldOperator.OperatorID);
+                tokenData.Add("OperatorSecret", teldOperator.OperatorSecret);
+                string Data = JsonConvert.SerializeObject(tokenData);
 
                 HeaderData hData = ConstructBody(Data, teldOperator, manuOperator);
 
@@ -2947,9 +2947,9 @@ namespace WxPayAPI
             }
             catch (Exception ex)
             {
-                string temp = Header == null ? "null" : Header.ToString();
+                string headerMessage = Header == null ? "null" : Header.ToString();
 
-                GetLoger(logName).Error(string.Format("Header={0},url={1},token={2},logName={3}。", temp, url, token == null ? "null" : "***", logName), ex);
+                GetLoger(logName).Error(string.Format("Header={0},url={1},token={2},logName={3}。", headerMessage, url, token == null ? "null" : "***", logName), ex);
                 return null;
             }
             return null;
@@ -3063,11 +3063,11 @@ namespace WxPayAPI
             }
 
             var chargeStrategies = new List<ChargeStrategy>();
-            ChargeStrategy tempTest = new ChargeStrategy();
-            tempTest.UseTime = DateTime.Now.AddDays(-1);           
-            tempTest.EndUseTime = DateTime.Now.AddDays(2);
-            tempTest.Strategy = chargeStrategy;
-            chargeStrategies.Add(tempTest);
+            ChargeStrategy policyStrategy = new ChargeStrategy();
+            policyStrategy.UseTime = DateTime.Now.AddDays(-1);           
+            policyStrategy.EndUseTime = DateTime.Now.AddDays(2);
+            policyStrategy.Strategy = chargeStrategy;
+            chargeStrategies.Add(policyStrategy);
 
 
             return chargeStrategies;
@@ -3205,13 +3205,13 @@ namespace WxPayAPI
         private return_stop_charge SendPostStop(string ConnectorID, string orderID)
         {
 
-            JObject policyData = new JObject();
+            JObject stopChargeData = new JObject();
 
-            policyData.Add("StartChargeSeq", orderID);
-            policyData.Add("ConnectorID", ConnectorID.Replace("|", ""));
+            stopChargeData.Add("StartChargeSeq", orderID);
+            stopChargeData.Add("ConnectorID", ConnectorID.Replace("|", ""));
             string maunOperatorID = GetManuOperatorID(ConnectorID);
 
-            var apiRes = PostQuery(JsonConvert.SerializeObject(policyData), "query_stop_charge", teldOperator, manuOperator, "BusinessPolicy");
+            var apiRes = PostQuery(JsonConvert.SerializeObject(stopChargeData), "query_stop_charge", teldOperator, manuOperator, "BusinessPolicy");
 
             if (string.IsNullOrEmpty(apiRes))
             {
@@ -3233,13 +3233,13 @@ namespace WxPayAPI
         private return_charge_status QueryOrderStatus(string ConnectorID, string OrderID)
         {
 
-            JObject policyData = new JObject();
+            JObject orderStatusData = new JObject();
 
-            policyData.Add("StartChargeSeq", OrderID);
+            orderStatusData.Add("StartChargeSeq", OrderID);
 
 
 
-            var apiRes = PostQuery(JsonConvert.SerializeObject(policyData), "query_equip_charge_status", teldOperator, manuOperator, "OrderStatus");
+            var apiRes = PostQuery(JsonConvert.SerializeObject(orderStatusData), "query_equip_charge_status", teldOperator, manuOperator, "OrderStatus");
 
             if (string.IsNullOrEmpty(apiRes))
             {
