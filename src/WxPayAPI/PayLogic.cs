@@ -814,7 +814,7 @@ namespace WxPayAPI
                             Warrant warrant = new Warrant();
                             warrant.merOrderId = out_trade_no;
                             warrant.mid = sub_mch_id;
-                            warrant.PaymentType = 20;
+                            warrant.PaymentType = (int)EnumPaymentType.银商小程序;
                             warrant.tid = tid;
                             warrant.deviceCode = deviceCode;
                             warrant.companyid = companyID;
@@ -1298,7 +1298,7 @@ namespace WxPayAPI
                 int gunstatus = chargeLogic.GetGunStatus(newDeviceInfo.DeviceCode);
                 RedisHelper redis5 = new RedisHelper(5);
                 //2 为空闲可充电状态。
-                if ((gunstatus == 2) && IsUsable(newDeviceInfo.DeviceCode))
+                if ((gunstatus == (int)EnumGunStatus.初始化) && IsUsable(newDeviceInfo.DeviceCode))
                 {
                     chargeResult = Charge(newDeviceInfo);
                     WebAPILoger.Info(string.Format("启动充电完成，chargeResult={0}！reviceCode={1}", chargeResult, newDeviceInfo.DeviceCode));
@@ -1675,7 +1675,7 @@ namespace WxPayAPI
             apply.MarkID = newDeviceInfo.OrderID;
             apply.StationCode = newDeviceInfo.StationCode;
             apply.DeviceCode = newDeviceInfo.DeviceCode;
-            apply.ControlID = 5001;
+            apply.ControlID = (int)EnumControlID.启动;
             apply.UserID = newDeviceInfo.Openid;
             apply.UserName = newDeviceInfo.NickName;
             apply.OrderID = newDeviceInfo.OrderID;
@@ -2627,7 +2627,7 @@ namespace WxPayAPI
                 if (equipAuthResult == null) return false;
                 else
                 {
-                    if (equipAuthResult.SuccStat == 1)
+                    if (equipAuthResult.SuccStat == (int)EnumSuccStat.失败)
                     {
                         GetLoger("EquipAuth").Info(string.Format("\r\n ConnectorID={0},FailReason={1}", connectorID, equipAuthResult.FailReason));
                         return false;
@@ -2981,7 +2981,7 @@ namespace WxPayAPI
                 return_business_policy businessPolicyResult = GetXiaoJu_query_equip_business_policy(ConnectorID);
                 if (businessPolicyResult == null) return null;
 
-                if (businessPolicyResult.SuccStat == 1)
+                if (businessPolicyResult.SuccStat == (int)EnumSuccStat.失败)
                 {
                     GetLoger("BusinessPolicy").Info(string.Format("\r\n  ConnectorID={0} 获取策略失败,FailReason={1}", ConnectorID, businessPolicyResult.FailReason.ToString()));
                     return null;
@@ -3112,7 +3112,7 @@ namespace WxPayAPI
                     GetLoger(loggerName).Error(string.Format("小桔启动返回为空。ConnectorID={0}，orderID={1}，manuOperatorID={2}。", ConnectorID, orderID, maunOperatorID));
                     return false;
                 }
-                if (chargeStartResult.SuccStat != 0)
+                if (chargeStartResult.SuccStat != (int)EnumSuccStat.成功)
                 {
                     GetLoger(loggerName).Error(string.Format("\r\n 启动失败 ConnectorID={0},orderID={1} ,FailReason={2}", ConnectorID, orderID, chargeStartResult.FailReason));
                     return false;
@@ -3183,7 +3183,7 @@ namespace WxPayAPI
 
                 if (result == null) return false;
 
-                if (result.SuccStat != 0)
+                if (result.SuccStat != (int)EnumSuccStat.成功)
                 {
                     GetLoger("ChargeStop").Info(string.Format("\r\n 停止失败 ConnectorID={0},orderID={1} ,FailReason={2}", ConnectorID, orderID, result.FailReason));
                 }
