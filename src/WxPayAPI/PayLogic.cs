@@ -423,9 +423,7 @@ namespace WxPayAPI
 
             SavePrepayID(openID, res.GetValue("prepay_id").ToString());
 
-            string result = GetJsApiParametersFuwushang(res, wxSubMCHInfo, param.AppName);
-
-            return result;
+            return GetJsApiParametersFuwushang(res, wxSubMCHInfo, param.AppName);
         }
 
         public string WXMINAPayFuwushang(WXMINAPayParameter param)
@@ -447,9 +445,7 @@ namespace WxPayAPI
 
             SavePrepayID(openID, res.GetValue("prepay_id").ToString());
 
-            string result = GetJsApiParametersFuwushang(res, wxSubMCHInfo, param.AppName);
-
-            return result;
+            return GetJsApiParametersFuwushang(res, wxSubMCHInfo, param.AppName);
         }
         private void SavePrepayID(string openID, string prepay_id)
         {
@@ -640,9 +636,7 @@ namespace WxPayAPI
                 data.SetValue("paySign", data.MakeSign("YOUR_SP_API_KEY_2"));
             }
 
-            string parameters = data.ToJson();
-
-            return parameters;
+            return data.ToJson();
         }
 
         public List<int> GetTotalFee()
@@ -1659,9 +1653,7 @@ namespace WxPayAPI
         {
             ChargeApplyInfo chargeApply = GetStartChargeApply(newDeviceInfo);
 
-            bool startResult = StartCharge(chargeApply);
-
-            return startResult;
+            return StartCharge(chargeApply);
         }
 
         /// <summary>
@@ -1698,8 +1690,7 @@ namespace WxPayAPI
 
             WebAPILoger.Info("StartCharge 开始充电指令");
 
-            bool result = SendControl(apply, uri);
-            return result;
+            return SendControl(apply, uri);
 
         }
 
@@ -2079,9 +2070,7 @@ namespace WxPayAPI
 
             SavePrepayID(openID, res.GetValue("prepay_id").ToString());//设置prepay_id
 
-            var result = GetJsApiParametersFuwushang(res, wxSubMCHInfo,"");//获取jsAPI参数
-
-            return result;
+            return GetJsApiParametersFuwushang(res, wxSubMCHInfo,"");//获取jsAPI参数
         }
 
         public string WXCardPayNotifyFuwushang()
@@ -2796,9 +2785,7 @@ namespace WxPayAPI
             HeaderData hData = ConstructBody(Data, teldOperator, manuOperator);
 
             string url = manuOperator.NotifyURL.Replace("notification_stationStatus", functionName);
-            ReturnData result = PostBody(hData, url, token, logName);
-
-            return result;
+            return PostBody(hData, url, token, logName);
         }
 
         /// <summary>
@@ -2858,9 +2845,7 @@ namespace WxPayAPI
                 }
                 string result = AESUtil.Decrypt(returnData.Data, manuOperator.DataSecret, manuOperator.DataSecretIV);
                 QueryToken tokenResult = JsonConvert.DeserializeObject<QueryToken>(result);
-                LoginToken loginToken = new LoginToken(tokenResult, manuOperator.OperatorSecret);
-
-                return loginToken;
+                return new LoginToken(tokenResult, manuOperator.OperatorSecret);
             }
             catch (Exception ex)
             {
@@ -3020,9 +3005,7 @@ namespace WxPayAPI
                 return null;
             }
 
-            var apiResult = JsonConvert.DeserializeObject<return_business_policy>(apiRes);
-
-            return apiResult;
+            return JsonConvert.DeserializeObject<return_business_policy>(apiRes);
 
         }
 
@@ -3153,9 +3136,7 @@ namespace WxPayAPI
                 return null;
             }
 
-            var apiResult = JsonConvert.DeserializeObject<return_start_charge>(apiRes);
-
-            return apiResult;
+            return JsonConvert.DeserializeObject<return_start_charge>(apiRes);
 
         }
 
@@ -3220,9 +3201,7 @@ namespace WxPayAPI
                 return null;
             }
 
-            var apiResult = JsonConvert.DeserializeObject<return_stop_charge>(apiRes);
-
-            return apiResult;
+            return JsonConvert.DeserializeObject<return_stop_charge>(apiRes);
 
         }
 
@@ -3252,9 +3231,7 @@ namespace WxPayAPI
                 GetLoger("OrderStatus").Info(string.Format("\n\r 获取到的订单状态为 ： \n\r {0}", apiRes));
             }
 
-            var apiResult = JsonConvert.DeserializeObject<return_charge_status>(apiRes);
-
-            return apiResult;
+            return JsonConvert.DeserializeObject<return_charge_status>(apiRes);
 
         }
         /// <summary>
