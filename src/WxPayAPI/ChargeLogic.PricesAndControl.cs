@@ -24,8 +24,8 @@ namespace WxPayAPI
             if (!string.IsNullOrEmpty(stationID))
             {
                 DateTime nowTime = DateTime.Now;
-                RedisHelper nwo = new RedisHelper(14, RedisConnectionString);
-                stationServices = nwo.HashGet<List<PriceStrategy>>("NewServiceFee", stationID);    //读取场站计费策略 
+                RedisHelper redis = new RedisHelper(14, RedisConnectionString);
+                stationServices = redis.HashGet<List<PriceStrategy>>("NewServiceFee", stationID);    //读取场站计费策略 
                 if (stationServices != null && stationServices.Any())
                 {
                     // The match uses the current clock, not the date parameter. The start is
@@ -61,8 +61,8 @@ namespace WxPayAPI
             List<PriceStrategy> stationElectrics = null;
             if(!string.IsNullOrEmpty(stationID))
             {
-                RedisHelper nwo = new RedisHelper(14, RedisConnectionString);
-                stationElectrics = nwo.HashGet<List<PriceStrategy>>("NewElectricFee", stationID);
+                RedisHelper redis = new RedisHelper(14, RedisConnectionString);
+                stationElectrics = redis.HashGet<List<PriceStrategy>>("NewElectricFee", stationID);
                 if (stationElectrics != null && stationElectrics.Any())
                 {
                     // Unlike the service fee lookup, this one matches on the date parameter. The
@@ -166,14 +166,14 @@ namespace WxPayAPI
         public List<StrategyInfo> GetChargeStrategy(string stationID, DateTime date)
         {
             List<StrategyInfo> result = new List<StrategyInfo>();
-            RedisHelper nwo = new RedisHelper(5, RedisConnectionString);
+            RedisHelper redis = new RedisHelper(5, RedisConnectionString);
             try
             {
                 // 获取场站对应当前时间的合适策略
-                var stationServices = nwo.HashGet<List<ChargeStrategy>>("NewChargeStrategy", stationID);
-                if (stationServices != null)
+                var stationStrategies = redis.HashGet<List<ChargeStrategy>>("NewChargeStrategy", stationID);
+                if (stationStrategies != null)
                 {
-                    foreach (var item in stationServices)
+                    foreach (var item in stationStrategies)
                     {
                         // Both ends of the window are inclusive here, unlike the fee lookups. The
                         // first match in list order is returned.
@@ -317,22 +317,22 @@ namespace WxPayAPI
         /// <returns></returns>
         internal bool PostStop(string userToken, string deviceCode)
         {
-            RedisHelper redis2 = new RedisHelper(15, RedisConnectionString);
+            RedisHelper deviceDB = new RedisHelper(15, RedisConnectionString);
             bool isStop = false;
-            WXDeviceInfo wxDeviceInfo = redis2.HashGet<WXDeviceInfo>("DeviceInfo", deviceCode);
+            WXDeviceInfo wxDeviceInfo = deviceDB.HashGet<WXDeviceInfo>("DeviceInfo", deviceCode);
             //START    需求：处理反枪
-            RedisHelper redis3 = new RedisHelper(12);
+            RedisHelper reverseGunDB = new RedisHelper(12);
             // A non-empty ReverseGunMap entry routes the stop to PayLogic.ChargeStop, which closes
             // the order without sending a control command. It uses the OrderID from the DeviceInfo
             // cache, so a missing cache entry throws here.
-            string ret = redis3.HashGetString("ReverseGunMap", deviceCode);     //从redis12获取该字符串
-            if (!string.IsNullOrEmpty(ret))
+            string reverseGun = reverseGunDB.HashGetString("ReverseGunMap", deviceCode);     //从redis12获取该字符串
+            if (!string.IsNullOrEmpty(reverseGun))
             {
                 List<WXDeviceInfo> wxDeviceInfos = NewGetDeviceInfoByUserToken(userToken);      //新的UserToken
-                WXDeviceInfo wxDeviceInfo2 = wxDeviceInfos.FirstOrDefault(x => x.DeviceCode == deviceCode);
+                WXDeviceInfo userDeviceInfo = wxDeviceInfos.FirstOrDefault(x => x.DeviceCode == deviceCode);
                 // The device must belong to the token's device list, or nothing is stopped and
                 // false is returned.
-                if(wxDeviceInfo2 != null)
+                if(userDeviceInfo != null)
                 {
                     //没起充电的时候停止，不需要发送停止接口
                     isStop = new PayLogic().ChargeStop(deviceCode, wxDeviceInfo.OrderID);   //调用ChargeStop方法，结束订单
@@ -342,10 +342,10 @@ namespace WxPayAPI
             else        //不是反枪
             {
                 List<WXDeviceInfo> wxDeviceInfos = NewGetDeviceInfoByUserToken(userToken);
-                WXDeviceInfo wxDeviceInfo2 = wxDeviceInfos.FirstOrDefault(x => x.DeviceCode == deviceCode);
-                if (wxDeviceInfo2 != null)
+                WXDeviceInfo userDeviceInfo = wxDeviceInfos.FirstOrDefault(x => x.DeviceCode == deviceCode);
+                if (userDeviceInfo != null)
                 {
-                    isStop = StopCharge(wxDeviceInfo2);//发送请求
+                    isStop = StopCharge(userDeviceInfo);//发送请求
                 }
             }
             return isStop;
@@ -396,13 +396,13 @@ namespace WxPayAPI
             dp.Add("@chargecost", order.chargecost);
             dp.Add("@dischargecost", order.dischargecost);
             dp.Add("@servicecost", order.servicecost);
-            using (var lyw = WechatUtility.CreateDBConnection())
+            using (var conn = WechatUtility.CreateDBConnection())
             {
                 var cmdtxt = "ManualCloseOrder";    //存储过程
                 // Counts rows from the ManualCloseOrder stored procedure. Only a count of exactly
                 // 2 refreshes the ActiveOrder cache entry and returns true. Any other count leaves
                 // the cache untouched and returns false, even when some rows changed.
-                var cnt = lyw.Execute(cmdtxt, dp, commandType: System.Data.CommandType.StoredProcedure);
+                var cnt = conn.Execute(cmdtxt, dp, commandType: System.Data.CommandType.StoredProcedure);
                 if (cnt == 2)
                 {
                     RedisHelper redisHelper = new RedisHelper(3, RedisConnectionString);
@@ -428,8 +428,8 @@ namespace WxPayAPI
             {
                 wxDeviceInfo.OrderState = Common.EnumWXOrderState.退费完成;
                 wxDeviceInfo.GunState = Common.EnumGunStatus.连接;
-                RedisHelper redis2 = new RedisHelper(15, RedisConnectionString);
-                redis2.HashSet("DeviceInfo", wxDeviceInfo.DeviceCode, wxDeviceInfo);
+                RedisHelper redis = new RedisHelper(15, RedisConnectionString);
+                redis.HashSet("DeviceInfo", wxDeviceInfo.DeviceCode, wxDeviceInfo);
 
                 WXRefund info = new WXRefund();
                 info.Transaction_id = wxDeviceInfo.Transaction_id;
@@ -479,11 +479,11 @@ namespace WxPayAPI
         /// <returns></returns>
         public List<wxWebAPI.Models.ChargeState> NewGetDeviceStatusByUserToken(string userToken)
         {
-            RedisHelper redis1 = new RedisHelper(15, RedisConnectionString);
+            RedisHelper redis = new RedisHelper(15, RedisConnectionString);
             List<wxWebAPI.Models.ChargeState> chargeStates = new List<wxWebAPI.Models.ChargeState>();
             // The openid is read before the token check. An 11-character openid is treated as a
-            // phone number and used as the lookup name.
-            string openid = redis1.HashGetString("Token", userToken);
+            // phone number itself.
+            string openid = redis.HashGetString("Token", userToken);
             if (!string.IsNullOrEmpty(userToken))
             {
                 try
@@ -491,17 +491,17 @@ namespace WxPayAPI
                     List<WXDeviceInfo> wxDeviceInfos = NewGetDeviceInfoByUserToken(userToken);
                     List<string> openIdList = new List<string>();
                     List<string> vipOpenIdList = new List<string>();
-                    string userName = redis1.HashGetString("UserAndPhone", openid);
+                    string phone = redis.HashGetString("UserAndPhone", openid);
                     if (openid.Length == 11)
                     {
-                        userName = openid;
+                        phone = openid;
                     }
-                    if (!string.IsNullOrEmpty(userName))
+                    if (!string.IsNullOrEmpty(phone))
                     {
-                        using (var lyw = WechatUtility.CreateDBConnection())
+                        using (var conn = WechatUtility.CreateDBConnection())
                         {
                             string openidsSql = "SELECT openid FROM lco_wxcustomer WHERE phone = @phone";
-                            openIdList = lyw.Query<string>(openidsSql, new { phone = userName }).ToList();
+                            openIdList = conn.Query<string>(openidsSql, new { phone }).ToList();
                         }
                     }
                     openIdList.Add(openid);
