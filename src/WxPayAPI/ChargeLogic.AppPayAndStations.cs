@@ -176,13 +176,13 @@ namespace WxPayAPI
             // The attach field carries "loginid|nickname" so the payment callback can recover who
             // topped up. WXAPPPayNotify splits it on '|' and takes parts 0 and 1, so a nickname
             // that itself contains '|' reaches the callback cut at that character.
-            string openID = user.loginid + "|" + user.nickname;
-            WxPayData data = GetAPPUnifiedOrderResult(openID, param);
+            string attach = user.loginid + "|" + user.nickname;
+            WxPayData data = GetAPPUnifiedOrderResult(attach, param);
 
             RedisHelper helper = new RedisHelper(15, RedisConnectionString);
             // The prepay_id is stored in Redis db 15 under the same composite "loginid|nickname"
             // key. A later order by the same user overwrites the earlier entry.
-            helper.HashSet("WXPrepayID", openID, data.GetValue("prepay_id"));
+            helper.HashSet("WXPrepayID", attach, data.GetValue("prepay_id"));
 
             return GetAPPPayReq(data);
         }
@@ -190,10 +190,10 @@ namespace WxPayAPI
         /// <summary>
         /// 统一下单
         /// </summary>
-        /// <param name="openID"></param>
+        /// <param name="attach"></param>
         /// <param name="parameter"></param>
         /// <returns></returns>
-        private WxPayData GetAPPUnifiedOrderResult(string openID, WXMINAPayParameter parameter)
+        private WxPayData GetAPPUnifiedOrderResult(string attach, WXMINAPayParameter parameter)
         {
 
 
@@ -208,7 +208,7 @@ namespace WxPayAPI
             inputObj.SetValue("device_info", parameter.code);//微信支付分配的终端设备号，
 
             inputObj.SetValue("body", string.IsNullOrEmpty(ChargeLogic.WXBody) ? "示例能源-充电费用" : ChargeLogic.WXBody);//商品描述
-            inputObj.SetValue("attach", openID);
+            inputObj.SetValue("attach", attach);
 
 
             inputObj.SetValue("out_trade_no", WxPayApi.GenerateOutTradeNo());//商户订单号
@@ -284,12 +284,12 @@ namespace WxPayAPI
             Log.Debug("orderCheckResult", orderCheckResult.ToXml());
             if (orderCheckResult.GetValue("return_code").ToString() == "SUCCESS")
             {
-                string openID = notifyData.GetValue("attach").ToString();
+                string attach = notifyData.GetValue("attach").ToString();
 
-                // Part 0 is the login id written by WXAPPPay. Part 1 is the nickname, whatever its
-                // variable name says. Split throws IndexOutOfRange if attach has no '|'.
-                string openIDs = openID.Split('|')[0];  //充值用户
-                string transactionNo = openID.Split('|')[1];  //用户昵称
+                // Part 0 is the login id written by WXAPPPay, and part 1 is the nickname. Split
+                // throws IndexOutOfRange if attach has no '|'.
+                string loginID = attach.Split('|')[0];  //充值用户
+                string nickName = attach.Split('|')[1];  //用户昵称
 
                 string userID = notifyData.GetValue("openid").ToString();   //付款人
 
@@ -304,7 +304,7 @@ namespace WxPayAPI
                 string timeEnd = DateTime.ParseExact(notifyData.GetValue("time_end").ToString(), "yyyyMMddHHmmss", null).ToString();
                 // userID is passed twice on purpose, as both payer arguments. A failed save falls
                 // through to the empty reply below.
-                if (SaveRechargeRecord(openIDs, transactionNo, userID, userID, totalFee, transactionID, outTradeNumber, timeEnd, EnumPaymentType.小程序微信))
+                if (SaveRechargeRecord(loginID, nickName, userID, userID, totalFee, transactionID, outTradeNumber, timeEnd, EnumPaymentType.小程序微信))
                 {
                     return orderCheckResult.ToXml();
                 }
