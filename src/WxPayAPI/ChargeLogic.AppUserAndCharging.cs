@@ -114,8 +114,8 @@ namespace WxPayAPI
                 using (IDbConnection conn = WechatUtility.CreateDBConnection())
                 {
                     string sql = "APP_GetUser";
-                    IEnumerable<APP_User> guns = conn.Query<APP_User>(sql, param, commandType: CommandType.StoredProcedure);
-                    user = guns.First();
+                    IEnumerable<APP_User> users = conn.Query<APP_User>(sql, param, commandType: CommandType.StoredProcedure);
+                    user = users.First();
                 }
                 return user;
         }
@@ -135,8 +135,8 @@ namespace WxPayAPI
                 using (IDbConnection conn = WechatUtility.CreateDBConnection())
                 {
                     string sql = "APP_GetUser";
-                    IEnumerable<APP_User> guns = conn.Query<APP_User>(sql, param, commandType: CommandType.StoredProcedure);
-                    user = guns.First();
+                    IEnumerable<APP_User> users = conn.Query<APP_User>(sql, param, commandType: CommandType.StoredProcedure);
+                    user = users.First();
                 }
                 return user;
         }

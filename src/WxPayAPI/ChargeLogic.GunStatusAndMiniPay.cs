@@ -94,8 +94,8 @@ namespace WxPayAPI
                     double TimeH = ((Ah * capacity / 1000) * (100 - socPercent) / 100 / Performance);
                     // Hours are turned into whole seconds and the fraction is dropped, so 0.6
                     // hours becomes 2160 seconds, shown as 0时36分.
-                    int TimeM = (int)(TimeH * 60 * 60);
-                    ts = new TimeSpan(0, 0, TimeM);
+                    int TimeS = (int)(TimeH * 60 * 60);
+                    ts = new TimeSpan(0, 0, TimeS);
                     // Only the Hours and Minutes of the TimeSpan are shown, so a value of a day or
                     // more loses its day part.
                     remainTime = ts.Hours + "时" + ts.Minutes + "分";

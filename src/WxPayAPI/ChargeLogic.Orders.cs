@@ -196,11 +196,11 @@ namespace WxPayAPI
                         WHERE A.userid = @userid  ORDER BY id DESC ";
                 histroyOrders = conn.Query<Order>(sql, new { userid });
             }
-            foreach (Order name in histroyOrders)
+            foreach (Order order in histroyOrders)
             {
-                name.power = Math.Round(name.power, 2);
-                name.ElectricityFee = Math.Round(name.ElectricityFee, 2);
-                name.ServiceFee = Math.Round(name.ServiceFee, 2);
+                order.power = Math.Round(order.power, 2);
+                order.ElectricityFee = Math.Round(order.ElectricityFee, 2);
+                order.ServiceFee = Math.Round(order.ServiceFee, 2);
             }
             return histroyOrders;
 
@@ -332,11 +332,11 @@ namespace WxPayAPI
             // 根据指定的DeviceCode获取订单号
             if (listWxDeviceInfo != null)
             {
-                foreach (var tokenInfo in listWxDeviceInfo)
+                foreach (var deviceInfo in listWxDeviceInfo)
                 {
-                    if (tokenInfo.DeviceCode == deviceCode)
+                    if (deviceInfo.DeviceCode == deviceCode)
                     {
-                        result = GetOrderByOrderID(tokenInfo);
+                        result = GetOrderByOrderID(deviceInfo);
                         break;
                     }
                 }
