@@ -239,7 +239,7 @@ namespace WxPayAPI
             return true;
         }
 
-        public bool UploadAPPUserProfile(UserProfile userProfile, string userToken,string a)
+        public bool UploadAPPUserProfile(UserProfile userProfile, string userToken,string unused)
         {
             var retVal = false;
             System.Web.HttpFileCollection uploadFiles = System.Web.HttpContext.Current.Request.Files;
