@@ -207,7 +207,7 @@ namespace WxPayAPI
 
             if (srvRealData == null)
                 return null;
-            return new double?(srvRealData.Value);
+            return srvRealData.Value;
         }
 
         /// <summary>
@@ -763,7 +763,7 @@ namespace WxPayAPI
         {
             // Gun numbers above 180 are reported as DC and all others as AC. The code must contain
             // "|" followed by a number.
-            EnumSubDeviceType enumSubDeviceType = (EnumSubDeviceType)(int.Parse(deviceCode.Split('|')[1]) > 180 ? (int)EnumSubDeviceType.直流充电枪 : (int)EnumSubDeviceType.交流充电枪);
+            EnumSubDeviceType enumSubDeviceType = int.Parse(deviceCode.Split('|')[1]) > 180 ? EnumSubDeviceType.直流充电枪 : EnumSubDeviceType.交流充电枪;
 
             RedisHelper redis = new RedisHelper(3, RedisConnectionString);
             string msg = string.Format("{0}|{1}|{2}", deviceCode, (int)gunStatus, (int)enumSubDeviceType);
