@@ -290,8 +290,7 @@ namespace WxPayAPI
             using (IDbConnection conn = WechatUtility.CreateDBConnection())
             {
                 string sql = "APP_GetRecharge";
-                IEnumerable<Recharge> userRecharges = conn.Query<Recharge>(sql, param, commandType: CommandType.StoredProcedure);
-                recharges = userRecharges;
+                recharges = conn.Query<Recharge>(sql, param, commandType: CommandType.StoredProcedure);
             }
             return recharges;
         }

@@ -509,8 +509,7 @@ namespace WxPayAPI
             // overwrites it.
             redis.HashSet<object>("WXPrepayID", openId, dataRes.GetValue("prepay_id"));
 
-            string ret = GetJsApiParameters(dataRes);
-            return ret;
+            return GetJsApiParameters(dataRes);
         }
 
         /// <summary>
@@ -733,7 +732,7 @@ namespace WxPayAPI
                 }
             }
 
-            bool bresult = bresult = Charge(newDeviceInfo);
+            bool bresult = Charge(newDeviceInfo);
 
             if (bresult)
             {
@@ -802,8 +801,7 @@ namespace WxPayAPI
         private bool Charge(WXDeviceInfo newDeviceInfo)
         {
             ChargeApplyInfo chargeApplyInfo = GetStartChargeApply(newDeviceInfo);
-            bool startChargeResult = StartCharge(chargeApplyInfo);
-            return startChargeResult;
+            return StartCharge(chargeApplyInfo);
         }
 
         /// <summary>

@@ -240,8 +240,7 @@ namespace WxPayAPI
         {
             string apiURL = ControlAPI + "SetControl";
             LogEvent.WebAPILoger.Debug($"StopCharge, 停止充电指令");
-            bool result = SendControl(controlRequest, apiURL);
-            return result;
+            return SendControl(controlRequest, apiURL);
         }
 
         private bool StopCharge(ChargeApplyInfo apply)
@@ -251,8 +250,7 @@ namespace WxPayAPI
             // StopCharge(WXDeviceInfo).
             string apiURL = ControlAPI + "StartCharge";
             LogEvent.WebAPILoger.Info("StopCharge 停止充电指令");
-            bool result = SendControl(apply, apiURL);
-            return result;
+            return SendControl(apply, apiURL);
         }
 
 
@@ -305,8 +303,7 @@ namespace WxPayAPI
         private bool StartCharge(ChargeApplyInfo apply)
         {
             string apiURL = ControlAPI + "StartCharge";
-            bool result = SendControl(apply, apiURL);
-            return result;
+            return SendControl(apply, apiURL);
         }
 
         /// <summary>
