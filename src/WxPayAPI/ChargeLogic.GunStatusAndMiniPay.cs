@@ -183,13 +183,12 @@ namespace WxPayAPI
             {
                 switch ((EnumChargeStatus)chargeStatus)
                 {
-                    // Some branches return the bare numbers 1 and 6 instead of enum members.
-                    case EnumChargeStatus.充电: return 1;
+                    case EnumChargeStatus.充电: return (int)EnumGunStatus.充电中;
                     case EnumChargeStatus.启动中: return (int)EnumGunStatus.启动中;
                     case EnumChargeStatus.放电: return (int)EnumGunStatus.停止中;
                     case EnumChargeStatus.离线: return (int)EnumGunStatus.暂停;
                     case EnumChargeStatus.故障: return (int)EnumGunStatus.故障;
-                    case EnumChargeStatus.暂停: return 6;
+                    case EnumChargeStatus.暂停: return (int)EnumGunStatus.暂停;
                     // Any work state not listed is reported as charging.
                     default: return (int)EnumGunStatus.充电中;
                 }

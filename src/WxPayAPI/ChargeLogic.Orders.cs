@@ -653,7 +653,7 @@ namespace WxPayAPI
         {
             WxPayAPI.Models.GunInfo result = new GunInfo();
             // indexType 2 is passed together with the device code as the index.
-            string uri = ChargeAPI + string.Format("GetGunInfo?index={0}&indexType={1}", deviceCode, 2);
+            string uri = ChargeAPI + string.Format("GetGunInfo?index={0}&indexType={1}", deviceCode, (int)EnumIndexType.设备Code);
             string returnString = "";
             try
             {
