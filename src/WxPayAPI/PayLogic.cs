@@ -2144,14 +2144,14 @@ namespace WxPayAPI
             CardDetail cardinfo = new CardDetail();
             try
             {
-                RedisHelper charge5 = new RedisHelper(6);
+                RedisHelper frozenMoneyDB = new RedisHelper(6);
                 using (IDbConnection conn = WechatUtility.CreateDBConnection())
                 {
                     string sqlCard = "SELECT A.cardid,A.overmoney AS overMoney,A.frozenMoney AS frozenMoney  FROM cfg_card A WHERE A.OneMore = 1 AND A.type = 1 AND A.cardid=@cardid ";
                     cardinfo = conn.Query<CardDetail>(sqlCard, new { cardid = cardCharge.cardid }).FirstOrDefault();
                 }
 
-                int frozenMoney = charge5.HashGet<int>("FrozenMoney", cardCharge.cardid);
+                int frozenMoney = frozenMoneyDB.HashGet<int>("FrozenMoney", cardCharge.cardid);
                 if (cardinfo.overMoney <= frozenMoney + cardinfo.frozenMoney)
                 {
                     return "-1";
@@ -2244,7 +2244,7 @@ namespace WxPayAPI
         {
             string openid = wxWebAPI.Common.WechatUtility.GetOpenIDByUserToken(userToken);
             RedisHelper redis = new RedisHelper(15, RedisConnectionString);
-            RedisHelper charge5 = new RedisHelper(6);
+            RedisHelper frozenMoneyDB = new RedisHelper(6);
 
             string phone = redis.HashGetString("UserAndPhone", openid) == null ? string.Empty : redis.HashGetString("UserAndPhone", openid);
             if (openid.Length == 11)
@@ -2272,7 +2272,7 @@ namespace WxPayAPI
 
                 foreach (CardInfo card in cardinfo)
                 {
-                    string frozenMoney = charge5.HashGetString("FrozenMoney", card.cardid);//小程序冻结金额是分 电厅是元所以除以100
+                    string frozenMoney = frozenMoneyDB.HashGetString("FrozenMoney", card.cardid);//小程序冻结金额是分 电厅是元所以除以100
 
                     if (frozenMoney != null)
                     {
@@ -2293,7 +2293,7 @@ namespace WxPayAPI
         {
             RedisHelper redis = new RedisHelper(14);
             RedisHelper redis15 = new RedisHelper(15, RedisConnectionString);
-            RedisHelper charge5 = new RedisHelper(6);
+            RedisHelper frozenMoneyDB = new RedisHelper(6);
 
             List<Authorization_map> Ids = redis.HashGet<List<Authorization_map>>("Authorization_map", cardid.Substring(0, 9));
             CardDetail carddetail = new CardDetail();
@@ -2315,7 +2315,7 @@ namespace WxPayAPI
                 }
             }
 
-            string frozenMoney = charge5.HashGetString("FrozenMoney", carddetail.cardid);//小程序冻结金额是分 电厅是元所以除以100
+            string frozenMoney = frozenMoneyDB.HashGetString("FrozenMoney", carddetail.cardid);//小程序冻结金额是分 电厅是元所以除以100
             if (frozenMoney != null)
             {
                 carddetail.frozenMoney = double.Parse(frozenMoney)/100+carddetail.frozenMoney;
